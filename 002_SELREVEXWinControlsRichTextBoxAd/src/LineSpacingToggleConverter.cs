@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Data;
+
+namespace SELREVEX.Win.Controls.RichTextBoxAdv
+{
+    public class LineSpacingToggleConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter,
+                              System.Globalization.CultureInfo culture)
+        {
+            // Matches only when the rounded value's culture-formatted text equals the parameter
+            // text, so 1.5 matches "1.5" but not "1.50".
+            if (Math.Round((double)value, 2).ToString() == parameter.ToString())
+                return true;
+            return false;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+                                  System.Globalization.CultureInfo culture)
+        {
+            // A non-string parameter yields 1, and any parsed value below 1 is raised to 1.
+            double param = 1;
+            if (parameter is string)
+            {
+                param = double.Parse(parameter.ToString());
+            }
+            return param >= 1 ? param : 1;
+        }
+
+        #endregion
+}
+}
