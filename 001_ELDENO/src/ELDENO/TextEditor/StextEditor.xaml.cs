@@ -126,7 +126,7 @@ namespace ELDENO.TextEditor
             fontSizeComboBox.GotKeyboardFocus += FontSizeComboBox_GotKeyboardFocus;
             fontSizeComboBox.LostKeyboardFocus += FontSizeComboBox_LostKeyboardFocus;
 
-            richTextBoxAdv.LayoutType = LayoutType.PrintLayout;
+            richTextBoxAdv.LayoutType = LayoutType.Pages;
             this.rangeslider.Value = 5;
             // The view starts at half size. The zoom buttons keep this factor between 10 and 500.
             this.richTextBoxAdv.ZoomFactor = 50;

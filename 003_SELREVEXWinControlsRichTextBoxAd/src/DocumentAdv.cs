@@ -1,0 +1,441 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows;
+
+namespace SELREVEX.Win.Controls.RichTextBoxAdv
+{
+    /// <summary>
+    /// The document: sections of blocks, and the lists its paragraphs use.
+    /// </summary>
+    internal class DocumentAdv
+    {
+        private readonly List<SectionAdv> sections = new List<SectionAdv>();
+        private readonly List<ListAdv> lists = new List<ListAdv>();
+        private readonly List<AbstractListAdv> abstractLists = new List<AbstractListAdv>();
+
+        /// <summary>
+        /// A new document holds one section with one empty paragraph.
+        /// </summary>
+        internal DocumentAdv()
+        {
+            SectionAdv section = new SectionAdv(this);
+            section.Blocks.Add(new ParagraphAdv(section));
+            this.sections.Add(section);
+        }
+
+        internal List<SectionAdv> Sections { get { return this.sections; } }
+
+        internal List<ListAdv> Lists { get { return this.lists; } }
+
+        internal List<AbstractListAdv> AbstractLists { get { return this.abstractLists; } }
+
+        /// <summary>
+        /// The control that shows this document.
+        /// </summary>
+        internal SfRichTextBoxAdv Owner { get; set; }
+
+        /// <summary>
+        /// Every paragraph of the document in reading order, table cells included.
+        /// </summary>
+        internal List<ParagraphAdv> GetParagraphs()
+        {
+            List<ParagraphAdv> paragraphs = new List<ParagraphAdv>();
+            foreach (SectionAdv section in this.sections)
+                CollectParagraphs(section.Blocks, paragraphs);
+            return paragraphs;
+        }
+
+        private static void CollectParagraphs(IEnumerable<BlockAdv> blocks, List<ParagraphAdv> paragraphs)
+        {
+            foreach (BlockAdv block in blocks)
+            {
+                if (block is ParagraphAdv)
+                    paragraphs.Add((ParagraphAdv)block);
+                else
+                    foreach (TableRowAdv row in ((TableAdv)block).Rows)
+                        foreach (TableCellAdv cell in row.Cells)
+                            CollectParagraphs(cell.Blocks, paragraphs);
+            }
+        }
+
+        /// <summary>
+        /// Returns the abstract list already in the document whose levels match the given one, or
+        /// null.
+        /// </summary>
+        internal AbstractListAdv GetAbstractListAdvIfExist(AbstractListAdv abstractList)
+        {
+            return this.abstractLists.FirstOrDefault(item => item.IsSame(abstractList));
+        }
+
+        /// <summary>
+        /// Returns the list already in the document that uses the given abstract list and has as
+        /// many level overrides, or null.
+        /// </summary>
+        internal ListAdv GetListAdvIfExist(ListAdv list, AbstractListAdv abstractList)
+        {
+            return this.lists.FirstOrDefault(item => item.AbstractList == abstractList && item.LevelOverrides.Count == list.LevelOverrides.Count);
+        }
+
+        /// <summary>
+        /// Drops list references that no longer resolve to a list of this document, so a paragraph
+        /// never points at a removed list.
+        /// </summary>
+        internal void UpdateListParagraphs()
+        {
+            foreach (ParagraphAdv paragraph in this.GetParagraphs())
+            {
+                ListFormat listFormat = paragraph.ParagraphFormat.ListFormat;
+                if (listFormat.List != null && !this.lists.Contains(listFormat.List))
+                    listFormat.List = null;
+            }
+        }
+
+        /// <summary>
+        /// Records on the undo record which levels were changed.
+        /// </summary>
+        internal void ApplyListChanges(BaseHistoryInfo historyInfo, ModifiedLevelCollection collection)
+        {
+            if (historyInfo != null && collection != null)
+                historyInfo.ModifiedLevels = collection;
+        }
+
+        /// <summary>
+        /// Lays the document out again: the owning control redraws its view.
+        /// </summary>
+        internal void LayoutItems()
+        {
+            if (this.Owner != null)
+                this.Owner.OnDocumentChanged();
+        }
+
+        /// <summary>
+        /// The document's text, a line a paragraph.
+        /// </summary>
+        internal string GetText()
+        {
+            StringBuilder builder = new StringBuilder();
+            foreach (ParagraphAdv paragraph in this.GetParagraphs())
+                builder.AppendLine(paragraph.Text);
+            return builder.ToString();
+        }
+    }
+
+    /// <summary>
+    /// A section: page format and blocks.
+    /// </summary>
+    internal class SectionAdv
+    {
+        internal SectionAdv(DocumentAdv document)
+        {
+            this.Document = document;
+            this.SectionFormat = new SectionFormat();
+            this.Blocks = new List<BlockAdv>();
+        }
+
+        internal DocumentAdv Document { get; set; }
+
+        internal SectionFormat SectionFormat { get; private set; }
+
+        internal List<BlockAdv> Blocks { get; private set; }
+    }
+
+    /// <summary>
+    /// A paragraph or a table; its owner is a section or a table cell.
+    /// </summary>
+    internal abstract class BlockAdv
+    {
+        internal object Owner { get; set; }
+
+        /// <summary>
+        /// The cell that holds this block, or null for a block of a section.
+        /// </summary>
+        internal TableCellAdv AssociatedCell { get { return this.Owner as TableCellAdv; } }
+
+        /// <summary>
+        /// The section that holds this block, through any cells around it.
+        /// </summary>
+        internal SectionAdv Section
+        {
+            get
+            {
+                object owner = this.Owner;
+                while (owner is TableCellAdv)
+                    owner = ((TableCellAdv)owner).OwnerTable.Owner;
+                return owner as SectionAdv;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A paragraph: its format and its text runs.
+    /// </summary>
+    internal class ParagraphAdv : BlockAdv
+    {
+        internal ParagraphAdv(object owner)
+        {
+            this.Owner = owner;
+            this.ParagraphFormat = new ParagraphFormat();
+            this.ParagraphFormat.OwnerBase = this;
+            this.Inlines = new List<SpanAdv>();
+        }
+
+        internal ParagraphFormat ParagraphFormat { get; private set; }
+
+        internal List<SpanAdv> Inlines { get; private set; }
+
+        internal bool Bidi { get { return this.ParagraphFormat.Bidi; } }
+
+        internal string Text { get { return string.Concat(this.Inlines.Select(span => span.Text)); } }
+
+        internal int Length { get { return this.Inlines.Sum(span => span.Text.Length); } }
+
+        internal SpanAdv AddSpan(string text, CharacterFormat format)
+        {
+            SpanAdv span = new SpanAdv(this, text, format);
+            this.Inlines.Add(span);
+            return span;
+        }
+
+        /// <summary>
+        /// Splits the run that crosses the offset, so a run boundary falls exactly on it.
+        /// </summary>
+        internal void SplitAt(int offset)
+        {
+            int start = 0;
+            for (int i = 0; i < this.Inlines.Count; i++)
+            {
+                SpanAdv span = this.Inlines[i];
+                int end = start + span.Text.Length;
+                if (offset > start && offset < end)
+                {
+                    SpanAdv tail = new SpanAdv(this, span.Text.Substring(offset - start), span.CharacterFormat.Clone());
+                    span.Text = span.Text.Substring(0, offset - start);
+                    this.Inlines.Insert(i + 1, tail);
+                    return;
+                }
+                start = end;
+            }
+        }
+
+        /// <summary>
+        /// The runs that lie between two offsets, after splitting at both.
+        /// </summary>
+        internal List<SpanAdv> GetSpans(int startOffset, int endOffset)
+        {
+            this.SplitAt(startOffset);
+            this.SplitAt(endOffset);
+            List<SpanAdv> spans = new List<SpanAdv>();
+            int start = 0;
+            foreach (SpanAdv span in this.Inlines)
+            {
+                int end = start + span.Text.Length;
+                if (start >= startOffset && end <= endOffset && span.Text.Length > 0)
+                    spans.Add(span);
+                start = end;
+            }
+            return spans;
+        }
+
+        /// <summary>
+        /// The run whose format applies at an offset: the one ending there or holding it.
+        /// </summary>
+        internal SpanAdv GetSpanAt(int offset)
+        {
+            int start = 0;
+            foreach (SpanAdv span in this.Inlines)
+            {
+                int end = start + span.Text.Length;
+                if (offset <= end && (offset > start || start == 0))
+                    return span;
+                start = end;
+            }
+            return this.Inlines.LastOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// A run of text with one character format.
+    /// </summary>
+    internal class SpanAdv
+    {
+        internal SpanAdv(ParagraphAdv owner, string text, CharacterFormat format)
+        {
+            this.Owner = owner;
+            this.Text = text ?? string.Empty;
+            this.CharacterFormat = format ?? new CharacterFormat();
+            this.CharacterFormat.OwnerBase = this;
+        }
+
+        internal ParagraphAdv Owner { get; set; }
+
+        internal string Text { get; set; }
+
+        internal CharacterFormat CharacterFormat { get; private set; }
+    }
+
+    /// <summary>
+    /// A table: rows of cells.
+    /// </summary>
+    internal class TableAdv : BlockAdv
+    {
+        internal TableAdv(object owner)
+        {
+            this.Owner = owner;
+            this.TableFormat = new TableFormat();
+            this.TableFormat.OwnerBase = this;
+            this.Rows = new List<TableRowAdv>();
+        }
+
+        /// <summary>
+        /// Builds a table of empty cells with single borders.
+        /// </summary>
+        internal TableAdv(object owner, int rows, int columns)
+            : this(owner)
+        {
+            for (int r = 0; r < rows; r++)
+            {
+                TableRowAdv row = new TableRowAdv(this);
+                for (int c = 0; c < columns; c++)
+                {
+                    TableCellAdv cell = new TableCellAdv(row);
+                    cell.Blocks.Add(new ParagraphAdv(cell));
+                    row.Cells.Add(cell);
+                }
+                this.Rows.Add(row);
+            }
+            Border single = new Border() { LineStyle = LineStyle.Single, LineWidth = 0.5 };
+            foreach (DependencyProperty side in Borders.StraightSides)
+                this.TableFormat.Borders.SetValue(side, single.Clone());
+        }
+
+        internal TableFormat TableFormat { get; set; }
+
+        internal List<TableRowAdv> Rows { get; private set; }
+
+        /// <summary>
+        /// The width the table is laid out in: the section's text width, or the cell's for a nested
+        /// table.
+        /// </summary>
+        internal double ContainerWidth
+        {
+            get
+            {
+                if (this.AssociatedCell != null)
+                    return Math.Max(1, this.AssociatedCell.Width);
+                SectionAdv section = this.Section;
+                SectionFormat format = section != null ? section.SectionFormat : new SectionFormat();
+                return Math.Max(1, format.PageSize.Width - format.PageMargin.Left - format.PageMargin.Right);
+            }
+        }
+
+        internal double ConvertPixelToPercent(double value)
+        {
+            return value / this.ContainerWidth * 100;
+        }
+
+        internal double ConvertPercentToPixel(double value)
+        {
+            return value * this.ContainerWidth / 100;
+        }
+
+        /// <summary>
+        /// The table's laid-out width: its preferred width, else the container's.
+        /// </summary>
+        internal double Width
+        {
+            get
+            {
+                if (this.TableFormat.PreferredWidthType == WidthType.Percent)
+                    return this.ConvertPercentToPixel(this.TableFormat.PreferredWidth);
+                if (this.TableFormat.PreferredWidthType == WidthType.Pixel && this.TableFormat.PreferredWidth > 0)
+                    return this.TableFormat.PreferredWidth;
+                return this.ContainerWidth;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A table row.
+    /// </summary>
+    internal class TableRowAdv
+    {
+        internal TableRowAdv(TableAdv owner)
+        {
+            this.OwnerTable = owner;
+            this.RowFormat = new RowFormat();
+            this.RowFormat.OwnerBase = this;
+            this.Cells = new List<TableCellAdv>();
+        }
+
+        internal TableAdv OwnerTable { get; set; }
+
+        internal RowFormat RowFormat { get; private set; }
+
+        internal List<TableCellAdv> Cells { get; private set; }
+    }
+
+    /// <summary>
+    /// A table cell: its format and its blocks.
+    /// </summary>
+    internal class TableCellAdv
+    {
+        internal TableCellAdv(TableRowAdv owner)
+        {
+            this.OwnerRow = owner;
+            this.CellFormat = new CellFormat();
+            this.CellFormat.OwnerBase = this;
+            this.Blocks = new List<BlockAdv>();
+        }
+
+        internal TableRowAdv OwnerRow { get; set; }
+
+        internal TableAdv OwnerTable { get { return this.OwnerRow == null ? null : this.OwnerRow.OwnerTable; } }
+
+        internal CellFormat CellFormat { get; private set; }
+
+        internal List<BlockAdv> Blocks { get; private set; }
+
+        /// <summary>
+        /// The cell's width: its preferred width, else an equal share of the table.
+        /// </summary>
+        internal double Width
+        {
+            get
+            {
+                if (this.CellFormat.PreferredWidthType == WidthType.Percent)
+                    return this.ConvertPercentToPixel(this.CellFormat.PreferredWidth);
+                if (this.CellFormat.PreferredWidthType == WidthType.Pixel && this.CellFormat.PreferredWidth > 0)
+                    return this.CellFormat.PreferredWidth;
+                return this.OwnerTable.Width / Math.Max(1, this.OwnerRow.Cells.Count);
+            }
+        }
+
+        internal double ConvertPixelToPercent(double value)
+        {
+            return value / this.OwnerTable.Width * 100;
+        }
+
+        internal double ConvertPercentToPixel(double value)
+        {
+            return value * this.OwnerTable.Width / 100;
+        }
+    }
+
+    /// <summary>
+    /// A place in the text: a paragraph and a character offset in it.
+    /// </summary>
+    internal class TextPosition
+    {
+        internal TextPosition(ParagraphAdv paragraph, int offset)
+        {
+            this.Paragraph = paragraph;
+            this.Offset = offset;
+        }
+
+        internal ParagraphAdv Paragraph { get; private set; }
+
+        internal int Offset { get; private set; }
+    }
+}

@@ -1,0 +1,634 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Wordprocessing;
+using SELREVEX.SH.Ogl.Rehber;
+using SELREVEX.Win.Controls.RichTextBoxAdv;
+using Border = SELREVEX.Win.Controls.RichTextBoxAdv.Border;
+using Borders = SELREVEX.Win.Controls.RichTextBoxAdv.Borders;
+using Color = System.Windows.Media.Color;
+using FontFamily = System.Windows.Media.FontFamily;
+using Shading = SELREVEX.Win.Controls.RichTextBoxAdv.Shading;
+using TextAlignment = System.Windows.TextAlignment;
+using Underline = SELREVEX.SH.Ogl.Rehber.Underline;
+using WP = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace SELREVEX.DocIO.DLS.Convertors
+{
+    /// <summary>
+    /// Unit conversions and value tables shared by the Word importer and exporter. Word measures
+    /// lengths in twips (1/1440 inch, 15 per pixel), font sizes in half points, line spacing in
+    /// 240ths of a line and border widths in eighths of a point.
+    /// </summary>
+    internal static class WordValues
+    {
+        internal static readonly Dictionary<HighlightColor, HighlightColorValues> Highlights = new Dictionary<HighlightColor, HighlightColorValues>()
+        {
+            { HighlightColor.Yellow, HighlightColorValues.Yellow }, { HighlightColor.BrightGreen, HighlightColorValues.Green }, { HighlightColor.Turquoise, HighlightColorValues.Cyan },
+            { HighlightColor.Pink, HighlightColorValues.Magenta }, { HighlightColor.Blue, HighlightColorValues.Blue }, { HighlightColor.Red, HighlightColorValues.Red },
+            { HighlightColor.DarkBlue, HighlightColorValues.DarkBlue }, { HighlightColor.Teal, HighlightColorValues.DarkCyan }, { HighlightColor.Green, HighlightColorValues.DarkGreen },
+            { HighlightColor.Violet, HighlightColorValues.DarkMagenta }, { HighlightColor.DarkRed, HighlightColorValues.DarkRed }, { HighlightColor.DarkYellow, HighlightColorValues.DarkYellow },
+            { HighlightColor.DarkGray, HighlightColorValues.DarkGray }, { HighlightColor.LightGray, HighlightColorValues.LightGray }, { HighlightColor.Black, HighlightColorValues.Black },
+        };
+
+        internal static readonly Dictionary<ListLevelPattern, NumberFormatValues> Patterns = new Dictionary<ListLevelPattern, NumberFormatValues>()
+        {
+            { ListLevelPattern.Arabic, NumberFormatValues.Decimal }, { ListLevelPattern.UpRoman, NumberFormatValues.UpperRoman }, { ListLevelPattern.LowRoman, NumberFormatValues.LowerRoman },
+            { ListLevelPattern.UpLetter, NumberFormatValues.UpperLetter }, { ListLevelPattern.LowLetter, NumberFormatValues.LowerLetter }, { ListLevelPattern.Bullet, NumberFormatValues.Bullet },
+            { ListLevelPattern.None, NumberFormatValues.None },
+        };
+
+        internal static string Twips(double pixels)
+        {
+            return ((int)Math.Round(pixels * 15)).ToString(CultureInfo.InvariantCulture);
+        }
+
+        internal static double Pixels(string twips)
+        {
+            double value;
+            return double.TryParse(twips, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value / 15 : 0;
+        }
+
+        /// <summary>
+        /// A preferred width: Word's fiftieths of a percent (or "n%") and twips, to the model's
+        /// percent and pixels.
+        /// </summary>
+        internal static bool ReadWidth(string width, TableWidthUnitValues type, out WidthType widthType, out double value)
+        {
+            double number;
+            double.TryParse(width.TrimEnd('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+            widthType = type == TableWidthUnitValues.Pct ? WidthType.Percent : type == TableWidthUnitValues.Dxa ? WidthType.Pixel : WidthType.Auto;
+            value = type == TableWidthUnitValues.Pct ? (width.EndsWith("%") ? number : number / 50) : number / 15;
+            return widthType != WidthType.Auto;
+        }
+
+        internal static string Hex(Color color)
+        {
+            return string.Format("{0:X2}{1:X2}{2:X2}", color.R, color.G, color.B);
+        }
+
+        internal static Color? ParseHex(string value)
+        {
+            int rgb;
+            if (value == null || value.Length != 6 || !int.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgb))
+                return null;
+            return Color.FromRgb((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+        }
+    }
+
+    /// <summary>
+    /// Maps a Word document's body to the document model: paragraphs with their formats and list
+    /// numbering, runs with their character formats, and tables with their widths, borders,
+    /// shading, margins and cell formats.
+    /// </summary>
+    internal static class DocxImporting
+    {
+        internal static DocumentAdv ConvertToDocumentAdv(WordDocument document)
+        {
+            DocumentAdv documentAdv = new DocumentAdv();
+            SectionAdv section = documentAdv.Sections[0];
+            section.Blocks.Clear();
+            Dictionary<int, ListAdv> lists = ReadNumbering(document.Numbering, documentAdv);
+            AddBlocks(document.Body.ChildElements, section, section.Blocks, lists);
+            if (section.Blocks.Count == 0)
+                section.Blocks.Add(new ParagraphAdv(section));
+            SectionProperties sectionProperties = document.Body.Elements<SectionProperties>().FirstOrDefault();
+            if (sectionProperties != null)
+            {
+                PageSize size = sectionProperties.GetFirstChild<PageSize>();
+                PageMargin margin = sectionProperties.GetFirstChild<PageMargin>();
+                if (size != null && size.Width != null && size.Height != null)
+                    section.SectionFormat.PageSize = new Size(size.Width.Value / 15d, size.Height.Value / 15d);
+                if (margin != null && margin.Left != null && margin.Right != null && margin.Top != null && margin.Bottom != null)
+                    section.SectionFormat.PageMargin = new Thickness(margin.Left.Value / 15d, margin.Top.Value / 15d, margin.Right.Value / 15d, margin.Bottom.Value / 15d);
+            }
+            return documentAdv;
+        }
+
+        private static Dictionary<int, ListAdv> ReadNumbering(Numbering numbering, DocumentAdv document)
+        {
+            Dictionary<int, ListAdv> lists = new Dictionary<int, ListAdv>();
+            if (numbering == null)
+                return lists;
+            Dictionary<int, AbstractListAdv> abstractLists = new Dictionary<int, AbstractListAdv>();
+            foreach (AbstractNum abstractNum in numbering.Elements<AbstractNum>())
+            {
+                AbstractListAdv abstractList = new AbstractListAdv(null);
+                foreach (Level level in abstractNum.Elements<Level>())
+                {
+                    ListLevelAdv levelAdv = new ListLevelAdv();
+                    NumberFormatValues format = level.NumberingFormat != null && level.NumberingFormat.Val != null ? level.NumberingFormat.Val.Value : NumberFormatValues.Decimal;
+                    levelAdv.ListLevelPattern = WordValues.Patterns.Where(item => item.Value == format).Select(item => item.Key).DefaultIfEmpty(ListLevelPattern.Arabic).First();
+                    if (level.LevelText != null && level.LevelText.Val != null)
+                        levelAdv.NumberFormat = level.LevelText.Val.Value;
+                    if (level.StartNumberingValue != null && level.StartNumberingValue.Val != null)
+                        levelAdv.StartAt = level.StartNumberingValue.Val.Value;
+                    Indentation indentation = level.PreviousParagraphProperties != null ? level.PreviousParagraphProperties.Indentation : null;
+                    levelAdv.LeftIndent = indentation != null && indentation.Left != null ? WordValues.Pixels(indentation.Left.Value) : 48 * (abstractList.Levels.Count + 1);
+                    abstractList.Levels.Add(levelAdv);
+                }
+                if (abstractList.Levels.Count == 0)
+                    abstractList.AddListLevel();
+                abstractList.ListType = abstractList.Levels[0].ListLevelPattern == ListLevelPattern.Bullet ? ListType.Bullet : ListType.Numbering;
+                if (abstractNum.AbstractNumberId != null)
+                    abstractLists[abstractNum.AbstractNumberId.Value] = abstractList;
+                document.AbstractLists.Add(abstractList);
+            }
+            foreach (NumberingInstance instance in numbering.Elements<NumberingInstance>())
+            {
+                AbstractListAdv abstractList;
+                if (instance.NumberID == null || instance.AbstractNumId == null || instance.AbstractNumId.Val == null || !abstractLists.TryGetValue(instance.AbstractNumId.Val.Value, out abstractList))
+                    continue;
+                ListAdv list = new ListAdv(null) { AbstractList = abstractList };
+                lists[instance.NumberID.Value] = list;
+                document.Lists.Add(list);
+            }
+            return lists;
+        }
+
+        private static void AddBlocks(IEnumerable<OpenXmlElement> elements, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists)
+        {
+            foreach (OpenXmlElement element in elements)
+            {
+                if (element is WP.Paragraph)
+                    blocks.Add(CreateParagraph((WP.Paragraph)element, owner, lists));
+                else if (element is WP.Table)
+                    blocks.Add(CreateTable((WP.Table)element, owner, lists));
+                else if (element is SdtBlock)
+                    AddBlocks(element.Descendants<SdtContentBlock>().SelectMany(content => content.ChildElements), owner, blocks, lists);
+            }
+        }
+
+        private static ParagraphAdv CreateParagraph(WP.Paragraph element, object owner, Dictionary<int, ListAdv> lists)
+        {
+            ParagraphAdv paragraph = new ParagraphAdv(owner);
+            ParagraphFormat format = paragraph.ParagraphFormat;
+            ParagraphProperties properties = element.ParagraphProperties;
+            if (properties != null)
+            {
+                NumberingProperties numbering = properties.NumberingProperties;
+                ListAdv list;
+                if (numbering != null && numbering.NumberingId != null && numbering.NumberingId.Val != null && lists.TryGetValue(numbering.NumberingId.Val.Value, out list))
+                {
+                    int level = numbering.NumberingLevelReference != null && numbering.NumberingLevelReference.Val != null ? numbering.NumberingLevelReference.Val.Value : 0;
+                    format.ListFormat.List = list;
+                    format.ListFormat.ListLevelNumber = level;
+                    ListLevelAdv levelAdv = list.GetListLevel(level);
+                    format.LeftIndent = levelAdv != null ? levelAdv.LeftIndent : 48;
+                    format.FirstLineIndent = -24;
+                }
+                Indentation indentation = properties.Indentation;
+                if (indentation != null)
+                {
+                    if (indentation.Left != null || indentation.Start != null)
+                        format.LeftIndent = WordValues.Pixels((indentation.Left ?? indentation.Start).Value);
+                    if (indentation.Right != null || indentation.End != null)
+                        format.RightIndent = WordValues.Pixels((indentation.Right ?? indentation.End).Value);
+                    if (indentation.FirstLine != null)
+                        format.FirstLineIndent = WordValues.Pixels(indentation.FirstLine.Value);
+                    else if (indentation.Hanging != null)
+                        format.FirstLineIndent = -WordValues.Pixels(indentation.Hanging.Value);
+                }
+                SpacingBetweenLines spacing = properties.SpacingBetweenLines;
+                if (spacing != null)
+                {
+                    if (spacing.Before != null)
+                        format.BeforeSpacing = WordValues.Pixels(spacing.Before.Value);
+                    if (spacing.After != null)
+                        format.AfterSpacing = WordValues.Pixels(spacing.After.Value);
+                    double line;
+                    if (spacing.Line != null && double.TryParse(spacing.Line.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out line))
+                    {
+                        LineSpacingRuleValues rule = spacing.LineRule != null ? spacing.LineRule.Value : LineSpacingRuleValues.Auto;
+                        format.LineSpacingType = rule == LineSpacingRuleValues.Exact ? LineSpacingType.Exactly : rule == LineSpacingRuleValues.AtLeast ? LineSpacingType.AtLeast : LineSpacingType.Multiple;
+                        format.LineSpacing = format.LineSpacingType == LineSpacingType.Multiple ? line / 240 : line / 15;
+                    }
+                }
+                if (properties.Justification != null && properties.Justification.Val != null)
+                {
+                    JustificationValues justification = properties.Justification.Val.Value;
+                    if (justification == JustificationValues.Center)
+                        format.TextAlignment = TextAlignment.Center;
+                    else if (justification == JustificationValues.Right || justification == JustificationValues.End)
+                        format.TextAlignment = TextAlignment.Right;
+                    else if (justification == JustificationValues.Both || justification == JustificationValues.Distribute)
+                        format.TextAlignment = TextAlignment.Justify;
+                }
+                if (IsOn(properties.BiDi))
+                    format.Bidi = true;
+            }
+            foreach (WP.Run run in element.Descendants<WP.Run>())
+            {
+                string text = string.Concat(run.ChildElements.Select(child => child is WP.Text ? ((WP.Text)child).Text : child is TabChar ? "\t" : string.Empty));
+                if (text.Length > 0)
+                    paragraph.AddSpan(text, CreateCharacterFormat(run.RunProperties));
+            }
+            return paragraph;
+        }
+
+        private static bool IsOn(OnOffType value)
+        {
+            return value != null && (value.Val == null || value.Val.Value);
+        }
+
+        private static CharacterFormat CreateCharacterFormat(RunProperties properties)
+        {
+            CharacterFormat format = new CharacterFormat();
+            if (properties == null)
+                return format;
+            RunFonts fonts = properties.RunFonts;
+            if (fonts != null && (fonts.Ascii != null || fonts.HighAnsi != null))
+                format.FontFamily = new FontFamily((fonts.Ascii ?? fonts.HighAnsi).Value);
+            double halfPoints;
+            if (properties.FontSize != null && double.TryParse(properties.FontSize.Val, NumberStyles.Float, CultureInfo.InvariantCulture, out halfPoints))
+                format.FontSize = halfPoints / 2;
+            Color? color = properties.Color != null && properties.Color.Val != null ? WordValues.ParseHex(properties.Color.Val.Value) : null;
+            if (color.HasValue)
+                format.FontColor = color.Value;
+            if (IsOn(properties.Bold))
+                format.Bold = true;
+            if (IsOn(properties.Italic))
+                format.Italic = true;
+            if (properties.Underline != null && properties.Underline.Val != null && properties.Underline.Val.Value != UnderlineValues.None)
+                format.Underline = properties.Underline.Val.Value == UnderlineValues.Double ? Underline.Double : Underline.Single;
+            if (IsOn(properties.Strike))
+                format.StrikeThrough = StrikeThrough.SingleStrike;
+            if (IsOn(properties.DoubleStrike))
+                format.StrikeThrough = StrikeThrough.DoubleStrike;
+            if (properties.VerticalTextAlignment != null && properties.VerticalTextAlignment.Val != null)
+            {
+                if (properties.VerticalTextAlignment.Val.Value == VerticalPositionValues.Subscript)
+                    format.BaselineAlignment = BaselineAlignment.Subscript;
+                else if (properties.VerticalTextAlignment.Val.Value == VerticalPositionValues.Superscript)
+                    format.BaselineAlignment = BaselineAlignment.Superscript;
+            }
+            if (properties.Highlight != null && properties.Highlight.Val != null)
+                format.HighlightColor = WordValues.Highlights.Where(item => item.Value == properties.Highlight.Val.Value).Select(item => item.Key).DefaultIfEmpty(HighlightColor.NoColor).First();
+            if (IsOn(properties.RightToLeftText))
+                format.Bidi = true;
+            return format;
+        }
+
+        private static TableAdv CreateTable(WP.Table element, object owner, Dictionary<int, ListAdv> lists)
+        {
+            TableAdv table = new TableAdv(owner);
+            TableFormat format = table.TableFormat;
+            TableProperties properties = element.GetFirstChild<TableProperties>();
+            if (properties != null)
+            {
+                WidthType widthType;
+                double width;
+                if (properties.TableWidth != null && properties.TableWidth.Type != null && properties.TableWidth.Width != null && WordValues.ReadWidth(properties.TableWidth.Width.Value, properties.TableWidth.Type.Value, out widthType, out width))
+                {
+                    format.PreferredWidthType = widthType;
+                    format.PreferredWidth = width;
+                }
+                if (properties.TableJustification != null && properties.TableJustification.Val != null)
+                {
+                    TableRowAlignmentValues alignment = properties.TableJustification.Val.Value;
+                    format.TableAlignment = alignment == TableRowAlignmentValues.Center ? TableAlignment.Center : alignment == TableRowAlignmentValues.Right ? TableAlignment.Right : TableAlignment.Left;
+                }
+                if (properties.TableIndentation != null && properties.TableIndentation.Width != null)
+                    format.LeftIndent = properties.TableIndentation.Width.Value / 15d;
+                if (properties.BiDiVisual != null)
+                    format.Bidi = true;
+                if (properties.TableCellSpacing != null && properties.TableCellSpacing.Width != null)
+                    format.CellSpacing = WordValues.Pixels(properties.TableCellSpacing.Width.Value);
+                TableCellMarginDefault margins = properties.TableCellMarginDefault;
+                if (margins != null)
+                {
+                    if (margins.TableCellLeftMargin != null && margins.TableCellLeftMargin.Width != null)
+                        format.LeftMargin = margins.TableCellLeftMargin.Width.Value / 15d;
+                    if (margins.TableCellRightMargin != null && margins.TableCellRightMargin.Width != null)
+                        format.RightMargin = margins.TableCellRightMargin.Width.Value / 15d;
+                    if (margins.TopMargin != null && margins.TopMargin.Width != null)
+                        format.TopMargin = WordValues.Pixels(margins.TopMargin.Width.Value);
+                    if (margins.BottomMargin != null && margins.BottomMargin.Width != null)
+                        format.BottomMargin = WordValues.Pixels(margins.BottomMargin.Width.Value);
+                }
+                if (properties.TableBorders != null)
+                {
+                    TableBorders borders = properties.TableBorders;
+                    ReadBorder(format.Borders, Borders.TopProperty, borders.TopBorder);
+                    ReadBorder(format.Borders, Borders.BottomProperty, borders.BottomBorder);
+                    ReadBorder(format.Borders, Borders.LeftProperty, (BorderType)borders.LeftBorder ?? borders.StartBorder);
+                    ReadBorder(format.Borders, Borders.RightProperty, (BorderType)borders.RightBorder ?? borders.EndBorder);
+                    ReadBorder(format.Borders, Borders.HorizontalProperty, borders.InsideHorizontalBorder);
+                    ReadBorder(format.Borders, Borders.VerticalProperty, borders.InsideVerticalBorder);
+                }
+                ReadShading(format.Shading, properties.Shading);
+            }
+            foreach (WP.TableRow rowElement in element.Elements<WP.TableRow>())
+            {
+                TableRowAdv row = new TableRowAdv(table);
+                TableRowProperties rowProperties = rowElement.TableRowProperties;
+                if (rowProperties != null)
+                {
+                    TableRowHeight height = rowProperties.GetFirstChild<TableRowHeight>();
+                    if (height != null && height.Val != null)
+                    {
+                        row.RowFormat.Height = height.Val.Value / 15d;
+                        row.RowFormat.HeightType = height.HeightType != null && height.HeightType.Value == HeightRuleValues.Exact ? HeightType.Exactly : HeightType.Atleast;
+                    }
+                    if (rowProperties.GetFirstChild<TableHeader>() != null)
+                        row.RowFormat.IsHeader = true;
+                    if (rowProperties.GetFirstChild<CantSplit>() != null)
+                        row.RowFormat.AllowBreakAcrossPages = false;
+                }
+                foreach (WP.TableCell cellElement in rowElement.Elements<WP.TableCell>())
+                {
+                    TableCellAdv cell = new TableCellAdv(row);
+                    ReadCellProperties(cell.CellFormat, cellElement.TableCellProperties);
+                    AddBlocks(cellElement.ChildElements, cell, cell.Blocks, lists);
+                    if (cell.Blocks.Count == 0)
+                        cell.Blocks.Add(new ParagraphAdv(cell));
+                    row.Cells.Add(cell);
+                }
+                if (row.Cells.Count > 0)
+                    table.Rows.Add(row);
+            }
+            return table;
+        }
+
+        private static void ReadCellProperties(CellFormat format, TableCellProperties properties)
+        {
+            if (properties == null)
+                return;
+            WidthType widthType;
+            double width;
+            if (properties.TableCellWidth != null && properties.TableCellWidth.Type != null && properties.TableCellWidth.Width != null && WordValues.ReadWidth(properties.TableCellWidth.Width.Value, properties.TableCellWidth.Type.Value, out widthType, out width))
+            {
+                format.PreferredWidthType = widthType;
+                format.PreferredWidth = width;
+            }
+            if (properties.TableCellVerticalAlignment != null && properties.TableCellVerticalAlignment.Val != null)
+            {
+                TableVerticalAlignmentValues alignment = properties.TableCellVerticalAlignment.Val.Value;
+                format.VerticalAlignment = alignment == TableVerticalAlignmentValues.Center ? CellVerticalAlignment.Center : alignment == TableVerticalAlignmentValues.Bottom ? CellVerticalAlignment.Bottom : CellVerticalAlignment.Top;
+            }
+            TableCellMargin margin = properties.TableCellMargin;
+            if (margin != null)
+            {
+                if (margin.LeftMargin != null && margin.LeftMargin.Width != null)
+                    format.LeftMargin = WordValues.Pixels(margin.LeftMargin.Width.Value);
+                if (margin.RightMargin != null && margin.RightMargin.Width != null)
+                    format.RightMargin = WordValues.Pixels(margin.RightMargin.Width.Value);
+                if (margin.TopMargin != null && margin.TopMargin.Width != null)
+                    format.TopMargin = WordValues.Pixels(margin.TopMargin.Width.Value);
+                if (margin.BottomMargin != null && margin.BottomMargin.Width != null)
+                    format.BottomMargin = WordValues.Pixels(margin.BottomMargin.Width.Value);
+            }
+            if (properties.TableCellBorders != null)
+            {
+                TableCellBorders borders = properties.TableCellBorders;
+                ReadBorder(format.Borders, Borders.TopProperty, borders.TopBorder);
+                ReadBorder(format.Borders, Borders.BottomProperty, borders.BottomBorder);
+                ReadBorder(format.Borders, Borders.LeftProperty, (BorderType)borders.LeftBorder ?? borders.StartBorder);
+                ReadBorder(format.Borders, Borders.RightProperty, (BorderType)borders.RightBorder ?? borders.EndBorder);
+            }
+            ReadShading(format.Shading, properties.Shading);
+        }
+
+        private static void ReadBorder(Borders borders, DependencyProperty side, BorderType element)
+        {
+            if (element == null || element.Val == null)
+                return;
+            BorderValues value = element.Val.Value;
+            Border border = new Border();
+            border.LineStyle = value == BorderValues.Nil || value == BorderValues.None ? LineStyle.None : value == BorderValues.Double ? LineStyle.Double : value == BorderValues.Dotted ? LineStyle.Dot : value == BorderValues.Dashed ? LineStyle.DashSmallGap : value == BorderValues.Thick ? LineStyle.Thick : LineStyle.Single;
+            border.LineWidth = element.Size != null ? element.Size.Value / 8d : 0.5;
+            Color? color = element.Color != null ? WordValues.ParseHex(element.Color.Value) : null;
+            if (color.HasValue)
+                border.Color = color.Value;
+            borders.SetValue(side, border);
+        }
+
+        private static void ReadShading(Shading shading, WP.Shading element)
+        {
+            Color? fill = element != null && element.Fill != null ? WordValues.ParseHex(element.Fill.Value) : null;
+            if (fill.HasValue)
+                shading.BackgroundColor = fill.Value;
+        }
+    }
+
+    /// <summary>
+    /// Maps the document model to a Word document: the counterpart of DocxImporting.
+    /// </summary>
+    internal static class DocxExporting
+    {
+        internal static WordDocument ConvertToWordDocument(DocumentAdv document)
+        {
+            WordDocument wordDocument = new WordDocument();
+            Dictionary<ListAdv, int> numberIds = new Dictionary<ListAdv, int>();
+            List<ListAdv> usedLists = document.GetParagraphs().Select(paragraph => paragraph.ParagraphFormat.ListFormat.List).Where(list => list != null && list.AbstractList != null).Distinct().ToList();
+            if (usedLists.Count > 0)
+            {
+                Numbering numbering = new Numbering();
+                for (int i = 0; i < usedLists.Count; i++)
+                    numbering.Append(CreateAbstractNum(usedLists[i].AbstractList, i));
+                for (int i = 0; i < usedLists.Count; i++)
+                {
+                    numbering.Append(new NumberingInstance(new AbstractNumId() { Val = i }) { NumberID = i + 1 });
+                    numberIds[usedLists[i]] = i + 1;
+                }
+                wordDocument.Numbering = numbering;
+            }
+            foreach (SectionAdv section in document.Sections)
+                AddBlocks(wordDocument.Body, section.Blocks, numberIds);
+            SectionFormat format = document.Sections[0].SectionFormat;
+            wordDocument.Body.Append(new SectionProperties(
+                new PageSize() { Width = (uint)Math.Round(format.PageSize.Width * 15), Height = (uint)Math.Round(format.PageSize.Height * 15) },
+                new PageMargin() { Left = (uint)Math.Round(format.PageMargin.Left * 15), Right = (uint)Math.Round(format.PageMargin.Right * 15), Top = (int)Math.Round(format.PageMargin.Top * 15), Bottom = (int)Math.Round(format.PageMargin.Bottom * 15), Header = (uint)Math.Round(format.HeaderDistance * 15), Footer = (uint)Math.Round(format.FooterDistance * 15) }));
+            return wordDocument;
+        }
+
+        private static AbstractNum CreateAbstractNum(AbstractListAdv abstractList, int id)
+        {
+            AbstractNum abstractNum = new AbstractNum() { AbstractNumberId = id };
+            for (int n = 0; n < abstractList.Levels.Count; n++)
+            {
+                ListLevelAdv level = abstractList.Levels[n];
+                abstractNum.Append(new Level(
+                    new StartNumberingValue() { Val = level.StartAt },
+                    new NumberingFormat() { Val = WordValues.Patterns[level.ListLevelPattern] },
+                    new LevelText() { Val = level.NumberFormat },
+                    new PreviousParagraphProperties(new Indentation() { Left = WordValues.Twips(level.LeftIndent), Hanging = WordValues.Twips(24) })) { LevelIndex = n });
+            }
+            return abstractNum;
+        }
+
+        private static void AddBlocks(OpenXmlCompositeElement target, List<BlockAdv> blocks, Dictionary<ListAdv, int> numberIds)
+        {
+            foreach (BlockAdv block in blocks)
+            {
+                if (block is ParagraphAdv)
+                    target.Append(CreateParagraph((ParagraphAdv)block, numberIds));
+                else
+                    target.Append(CreateTable((TableAdv)block, numberIds));
+            }
+        }
+
+        private static WP.Paragraph CreateParagraph(ParagraphAdv paragraph, Dictionary<ListAdv, int> numberIds)
+        {
+            ParagraphFormat format = paragraph.ParagraphFormat;
+            ParagraphProperties properties = new ParagraphProperties();
+            int numberId;
+            if (format.ListFormat.List != null && numberIds.TryGetValue(format.ListFormat.List, out numberId))
+                properties.Append(new NumberingProperties(new NumberingLevelReference() { Val = format.ListFormat.ListLevelNumber }, new NumberingId() { Val = numberId }));
+            if (format.Bidi)
+                properties.Append(new BiDi());
+            SpacingBetweenLines spacing = new SpacingBetweenLines() { Before = WordValues.Twips(format.BeforeSpacing), After = WordValues.Twips(format.AfterSpacing) };
+            if (format.LineSpacingType == LineSpacingType.Multiple)
+            {
+                spacing.Line = ((int)Math.Round(format.LineSpacing * 240)).ToString(CultureInfo.InvariantCulture);
+                spacing.LineRule = LineSpacingRuleValues.Auto;
+            }
+            else
+            {
+                spacing.Line = WordValues.Twips(format.LineSpacing);
+                spacing.LineRule = format.LineSpacingType == LineSpacingType.Exactly ? LineSpacingRuleValues.Exact : LineSpacingRuleValues.AtLeast;
+            }
+            properties.Append(spacing);
+            Indentation indentation = new Indentation() { Left = WordValues.Twips(format.LeftIndent), Right = WordValues.Twips(format.RightIndent) };
+            if (format.FirstLineIndent >= 0)
+                indentation.FirstLine = WordValues.Twips(format.FirstLineIndent);
+            else
+                indentation.Hanging = WordValues.Twips(-format.FirstLineIndent);
+            properties.Append(indentation);
+            properties.Append(new Justification() { Val = format.TextAlignment == TextAlignment.Center ? JustificationValues.Center : format.TextAlignment == TextAlignment.Right ? JustificationValues.Right : format.TextAlignment == TextAlignment.Justify ? JustificationValues.Both : JustificationValues.Left });
+            WP.Paragraph element = new WP.Paragraph(properties);
+            foreach (SpanAdv span in paragraph.Inlines.Where(span => span.Text.Length > 0))
+                element.Append(new WP.Run(CreateRunProperties(span.CharacterFormat), new WP.Text(span.Text) { Space = SpaceProcessingModeValues.Preserve }));
+            return element;
+        }
+
+        private static RunProperties CreateRunProperties(CharacterFormat format)
+        {
+            RunProperties properties = new RunProperties();
+            properties.Append(new RunFonts() { Ascii = format.FontFamily.Source, HighAnsi = format.FontFamily.Source, ComplexScript = format.FontFamilyBidi.Source });
+            if (format.Bold)
+                properties.Append(new WP.Bold());
+            if (format.Italic)
+                properties.Append(new WP.Italic());
+            if (format.StrikeThrough == StrikeThrough.SingleStrike)
+                properties.Append(new Strike());
+            else if (format.StrikeThrough == StrikeThrough.DoubleStrike)
+                properties.Append(new DoubleStrike());
+            properties.Append(new WP.Color() { Val = WordValues.Hex(format.FontColor) });
+            properties.Append(new FontSize() { Val = ((int)Math.Round(format.FontSize * 2)).ToString(CultureInfo.InvariantCulture) });
+            HighlightColorValues highlight;
+            if (WordValues.Highlights.TryGetValue(format.HighlightColor, out highlight))
+                properties.Append(new Highlight() { Val = highlight });
+            if (format.Underline != Underline.None)
+                properties.Append(new WP.Underline() { Val = format.Underline == Underline.Double ? UnderlineValues.Double : UnderlineValues.Single });
+            if (format.BaselineAlignment == BaselineAlignment.Subscript || format.BaselineAlignment == BaselineAlignment.Superscript)
+                properties.Append(new VerticalTextAlignment() { Val = format.BaselineAlignment == BaselineAlignment.Subscript ? VerticalPositionValues.Subscript : VerticalPositionValues.Superscript });
+            if (format.Bidi)
+                properties.Append(new RightToLeftText());
+            return properties;
+        }
+
+        private static WP.Table CreateTable(TableAdv table, Dictionary<ListAdv, int> numberIds)
+        {
+            TableFormat format = table.TableFormat;
+            TableProperties properties = new TableProperties();
+            if (format.PreferredWidthType == WidthType.Percent)
+                properties.Append(new TableWidth() { Type = TableWidthUnitValues.Pct, Width = ((int)Math.Round(format.PreferredWidth * 50)).ToString(CultureInfo.InvariantCulture) });
+            else if (format.PreferredWidthType == WidthType.Pixel && format.PreferredWidth > 0)
+                properties.Append(new TableWidth() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.PreferredWidth) });
+            else
+                properties.Append(new TableWidth() { Type = TableWidthUnitValues.Auto, Width = "0" });
+            properties.Append(new TableJustification() { Val = format.TableAlignment == TableAlignment.Center ? TableRowAlignmentValues.Center : format.TableAlignment == TableAlignment.Right ? TableRowAlignmentValues.Right : TableRowAlignmentValues.Left });
+            if (format.CellSpacing > 0)
+                properties.Append(new TableCellSpacing() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.CellSpacing) });
+            properties.Append(new TableIndentation() { Type = TableWidthUnitValues.Dxa, Width = (int)Math.Round(format.LeftIndent * 15) });
+            properties.Append(new TableBorders(
+                CreateBorder<TopBorder>(format.Borders.Top), CreateBorder<LeftBorder>(format.Borders.Left), CreateBorder<BottomBorder>(format.Borders.Bottom),
+                CreateBorder<RightBorder>(format.Borders.Right), CreateBorder<InsideHorizontalBorder>(format.Borders.Horizontal), CreateBorder<InsideVerticalBorder>(format.Borders.Vertical)));
+            if (format.Shading.BackgroundColor.A > 0)
+                properties.Append(new WP.Shading() { Val = ShadingPatternValues.Clear, Fill = WordValues.Hex(format.Shading.BackgroundColor) });
+            properties.Append(new TableCellMarginDefault(
+                new TopMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.TopMargin) },
+                new TableCellLeftMargin() { Type = TableWidthValues.Dxa, Width = (short)Math.Round(format.LeftMargin * 15) },
+                new BottomMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.BottomMargin) },
+                new TableCellRightMargin() { Type = TableWidthValues.Dxa, Width = (short)Math.Round(format.RightMargin * 15) }));
+            if (format.Bidi)
+                properties.Append(new BiDiVisual());
+            WP.Table element = new WP.Table(properties);
+            TableGrid grid = new TableGrid();
+            if (table.Rows.Count > 0)
+                foreach (TableCellAdv cell in table.Rows[0].Cells)
+                    grid.Append(new GridColumn() { Width = WordValues.Twips(cell.Width) });
+            element.Append(grid);
+            foreach (TableRowAdv row in table.Rows)
+            {
+                WP.TableRow rowElement = new WP.TableRow();
+                TableRowProperties rowProperties = new TableRowProperties();
+                if (row.RowFormat.HeightType != HeightType.Auto && row.RowFormat.Height > 0)
+                    rowProperties.Append(new TableRowHeight() { Val = (uint)Math.Round(row.RowFormat.Height * 15), HeightType = row.RowFormat.HeightType == HeightType.Exactly ? HeightRuleValues.Exact : HeightRuleValues.AtLeast });
+                if (row.RowFormat.IsHeader)
+                    rowProperties.Append(new TableHeader());
+                if (!row.RowFormat.AllowBreakAcrossPages)
+                    rowProperties.Append(new CantSplit());
+                if (rowProperties.HasChildren)
+                    rowElement.Append(rowProperties);
+                foreach (TableCellAdv cell in row.Cells)
+                    rowElement.Append(CreateCell(cell, numberIds));
+                element.Append(rowElement);
+            }
+            return element;
+        }
+
+        private static WP.TableCell CreateCell(TableCellAdv cell, Dictionary<ListAdv, int> numberIds)
+        {
+            CellFormat format = cell.CellFormat;
+            TableCellProperties properties = new TableCellProperties();
+            if (format.PreferredWidthType == WidthType.Percent)
+                properties.Append(new TableCellWidth() { Type = TableWidthUnitValues.Pct, Width = ((int)Math.Round(format.PreferredWidth * 50)).ToString(CultureInfo.InvariantCulture) });
+            else
+                properties.Append(new TableCellWidth() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(cell.Width) });
+            TableCellBorders borders = new TableCellBorders();
+            if (format.Borders.Top != null)
+                borders.Append(CreateBorder<TopBorder>(format.Borders.Top));
+            if (format.Borders.Left != null)
+                borders.Append(CreateBorder<LeftBorder>(format.Borders.Left));
+            if (format.Borders.Bottom != null)
+                borders.Append(CreateBorder<BottomBorder>(format.Borders.Bottom));
+            if (format.Borders.Right != null)
+                borders.Append(CreateBorder<RightBorder>(format.Borders.Right));
+            if (borders.HasChildren)
+                properties.Append(borders);
+            if (format.Shading.BackgroundColor.A > 0)
+                properties.Append(new WP.Shading() { Val = ShadingPatternValues.Clear, Fill = WordValues.Hex(format.Shading.BackgroundColor) });
+            if (format.HasPropertyValue(CellFormat.LeftMarginProperty) || format.HasPropertyValue(CellFormat.RightMarginProperty) || format.HasPropertyValue(CellFormat.TopMarginProperty) || format.HasPropertyValue(CellFormat.BottomMarginProperty))
+                properties.Append(new TableCellMargin(
+                    new TopMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.TopMargin) },
+                    new LeftMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.LeftMargin) },
+                    new BottomMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.BottomMargin) },
+                    new RightMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.RightMargin) }));
+            properties.Append(new TableCellVerticalAlignment() { Val = format.VerticalAlignment == CellVerticalAlignment.Center ? TableVerticalAlignmentValues.Center : format.VerticalAlignment == CellVerticalAlignment.Bottom ? TableVerticalAlignmentValues.Bottom : TableVerticalAlignmentValues.Top });
+            WP.TableCell element = new WP.TableCell(properties);
+            AddBlocks(element, cell.Blocks, numberIds);
+            if (!(element.LastChild is WP.Paragraph))
+                element.Append(new WP.Paragraph());
+            return element;
+        }
+
+        private static T CreateBorder<T>(Border border) where T : BorderType, new()
+        {
+            T element = new T();
+            if (border == null || border.LineStyle == LineStyle.None)
+            {
+                element.Val = BorderValues.Nil;
+                return element;
+            }
+            element.Val = border.LineStyle == LineStyle.Double ? BorderValues.Double : border.LineStyle == LineStyle.Dot ? BorderValues.Dotted : border.LineStyle.ToString().StartsWith("Dash") ? BorderValues.Dashed : border.LineStyle == LineStyle.Thick ? BorderValues.Thick : BorderValues.Single;
+            element.Size = (uint)Math.Max(2, Math.Round(border.LineWidth * 8));
+            element.Color = WordValues.Hex(border.Color);
+            return element;
+        }
+    }
+}
