@@ -39,6 +39,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         private TableOptionsDialog tableOptionsDialog;
         private CellOptionsDialog cellOptionsDialog;
         private BordersAndShadingDialog bordersAndShadingDialog;
+        private PageFitType pageFitType;
         #endregion
 
         #region Commands
@@ -65,16 +66,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
         public static readonly DependencyProperty LayoutTypeProperty = DependencyProperty.Register("LayoutType", typeof(LayoutType), typeof(SfRichTextBoxAdv), new PropertyMetadata(LayoutType.Pages, OnViewPropertyChanged));
 
-        public static readonly DependencyProperty PageFitTypeProperty = DependencyProperty.Register("PageFitType", typeof(PageFitType), typeof(SfRichTextBoxAdv), new PropertyMetadata(PageFitType.None, OnPageFitTypeChanged));
-
         private static void OnViewPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((SfRichTextBoxAdv)d).viewer.UpdateView();
-        }
-
-        private static void OnPageFitTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((SfRichTextBoxAdv)d).viewer.FitPage();
         }
         #endregion
 
@@ -163,10 +157,18 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set { this.SetValue(LayoutTypeProperty, value); }
         }
 
+        /// <summary>
+        /// Setting a fit type sets ZoomFactor to fit the page to the view, and keeps it fitted
+        /// while the view's size changes.
+        /// </summary>
         public PageFitType PageFitType
         {
-            get { return (PageFitType)this.GetValue(PageFitTypeProperty); }
-            set { this.SetValue(PageFitTypeProperty, value); }
+            get { return this.pageFitType; }
+            set
+            {
+                this.pageFitType = value;
+                this.viewer.FitPage();
+            }
         }
 
         internal bool IsReadOnlyMode { get { return this.IsReadOnly; } }

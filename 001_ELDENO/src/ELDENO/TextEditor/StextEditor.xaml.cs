@@ -195,6 +195,40 @@ namespace ELDENO.TextEditor
 
         private void DocCommands_Click(object sender, RoutedEventArgs e)
         {
+            if ((sender as SimpleMenuButton).Label == "Save")
+            {
+                this.WordExport(".docx");
+                return;
+            }
+            OpenFileDialog openFileDialog = new OpenFileDialog() { Filter = DocumentFilter };
+            if (openFileDialog.ShowDialog() == true)
+            {
+                this.OpenDocument(openFileDialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Loads the file in the format its extension names; the file's name becomes the document
+        /// title. A file that cannot be read leaves the document as it was and says why.
+        /// </summary>
+        private async void OpenDocument(string fileName)
+        {
+            this.cancellationTokenSource = new CancellationTokenSource();
+            try
+            {
+                using (Stream fileStream = File.OpenRead(fileName))
+                {
+                    this.loadAsync = richTextBoxAdv.LoadAsync(fileStream, GetFormatType(Path.GetExtension(fileName)), this.cancellationTokenSource.Token);
+                    if (await this.loadAsync)
+                    {
+                        richTextBoxAdv.DocumentTitle = Path.GetFileNameWithoutExtension(fileName);
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                MessageBox.Show(exception.Message, "Open");
+            }
         }
 
         private void OnShowEncryptDocumentExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -233,12 +267,26 @@ namespace ELDENO.TextEditor
             foreach (MenuItem lineSpacing in this.LineSpacingMenuGroup.Items)
             {
                 lineSpacing.Click += new RoutedEventHandler(LineSpacingItem_Click);
+                lineSpacing.SetBinding(MenuItem.IsCheckedProperty, new Binding("Selection.ParagraphFormat.LineSpacing") { Mode = BindingMode.OneWay, Converter = new LineSpacingToggleConverter(), ConverterParameter = LineSpacingParameter(lineSpacing) });
             }
             this.restrictEditingButton.IsSelectedChanged += new PropertyChangedCallback(RestrictEditingButton_IsSelectedChanged);
             this.TablePicker.Click += new RoutedEventHandler(TablePicker_Click);
             this.InsertTableButton.Click += new RoutedEventHandler(DropDownItem_Click);
             this.ZoomInButton.Click += new RoutedEventHandler(ZoomInButton_Click);
             this.ZoomOutButton.Click += new RoutedEventHandler(ZoomOutButton_Click);
+            this.resetZoomButton.Click += new RoutedEventHandler(ZoomButton_Click);
+            this.fitOnePageButton.Click += new RoutedEventHandler(ZoomButton_Click);
+            this.fitMultiPagesButton.Click += new RoutedEventHandler(ZoomButton_Click);
+            this.fitPageWidthButton.Click += new RoutedEventHandler(ZoomButton_Click);
+            this.pagelayout.Click += new RoutedEventHandler(LayoutButton_Click);
+            this.weplayout.Click += new RoutedEventHandler(LayoutButton_Click);
+            this.ltr.Click += new RoutedEventHandler(DirectionButton_Click);
+            this.rtl.Click += new RoutedEventHandler(DirectionButton_Click);
+            this.TablePicker.Command = SfRichTextBoxAdv.InsertTableCommand;
+            this.TablePicker.CommandTarget = this.richTextBoxAdv;
+            this.TablePropertiesButton.Command = SfRichTextBoxAdv.ShowTableDialogCommand;
+            this.TablePropertiesButton.CommandTarget = this.richTextBoxAdv;
+            this.InitFormatBindings();
             this.InitListOptions();
             this.tableTabGroup = this.TableTools;
             this.InitCellContentAlignment();
@@ -360,6 +408,7 @@ namespace ELDENO.TextEditor
 
         private void RestrictEditingButton_IsSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            richTextBoxAdv.IsReadOnly = (bool)e.NewValue;
             this.OnRestrictEditing();
         }
         /// <summary>
@@ -620,7 +669,22 @@ namespace ELDENO.TextEditor
         #region Line Spacing
         private void LineSpacingItem_Click(object sender, RoutedEventArgs e)
         {
+            if (richTextBoxAdv != null)
+            {
+                // The item's header, such as "1.5", is the multiple applied through the converter.
+                richTextBoxAdv.Selection.ParagraphFormat.LineSpacingType = LineSpacingType.Multiple;
+                richTextBoxAdv.Selection.ParagraphFormat.LineSpacing = (double)new LineSpacingToggleConverter().ConvertBack(true, typeof(double), LineSpacingParameter((MenuItem)sender), System.Globalization.CultureInfo.CurrentCulture);
+            }
             this.CloseDropDown(sender);
+        }
+
+        /// <summary>
+        /// The converter parameter of a line spacing item: its header as the converter writes
+        /// numbers, so "1.0" gives "1" and "1.15" gives "1.15".
+        /// </summary>
+        private static string LineSpacingParameter(MenuItem item)
+        {
+            return double.Parse(item.Header.ToString(), System.Globalization.CultureInfo.InvariantCulture).ToString();
         }
         #endregion
 
@@ -658,6 +722,77 @@ namespace ELDENO.TextEditor
 
         }
 
+        private void ZoomButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (richTextBoxAdv != null)
+            {
+                if (sender == this.resetZoomButton)
+                {
+                    richTextBoxAdv.PageFitType = PageFitType.None;
+                    richTextBoxAdv.ZoomFactor = 100;
+                }
+                else if (sender == this.fitOnePageButton)
+                {
+                    richTextBoxAdv.PageFitType = PageFitType.FitFullPage;
+                }
+                else if (sender == this.fitMultiPagesButton)
+                {
+                    richTextBoxAdv.PageFitType = PageFitType.FitMultiplePages;
+                }
+                else
+                {
+                    richTextBoxAdv.PageFitType = PageFitType.FitPageWidth;
+                }
+            }
+        }
+
+        private void LayoutButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (richTextBoxAdv != null)
+            {
+                richTextBoxAdv.LayoutType = sender == this.pagelayout ? LayoutType.Pages : LayoutType.Block;
+            }
+        }
+
+        #endregion
+
+        #region Format Bindings
+        /// <summary>
+        /// Binds the font, character and paragraph buttons to the selection's formats, both ways,
+        /// so each shows the selection's state and applies its value.
+        /// </summary>
+        private void InitFormatBindings()
+        {
+            this.fontFamilyComboBox.SetBinding(ComboBox.TextProperty, new Binding("Selection.CharacterFormat.FontFamily") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            this.bold.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Bold") { Mode = BindingMode.TwoWay });
+            this.italic.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Italic") { Mode = BindingMode.TwoWay });
+            this.under.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Underline") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = SELREVEX.SH.Ogl.Rehber.Underline.Single, Off = SELREVEX.SH.Ogl.Rehber.Underline.None } });
+            this.strik.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.StrikeThrough") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = StrikeThrough.SingleStrike, Off = StrikeThrough.None } });
+            this.sub.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.BaselineAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = BaselineAlignment.Subscript, Off = BaselineAlignment.Baseline } });
+            this.super.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.BaselineAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = BaselineAlignment.Superscript, Off = BaselineAlignment.Baseline } });
+            this.left.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Left } });
+            this.center.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Center } });
+            this.right.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Right } });
+            this.justy.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Justify } });
+            this.ltr.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.Bidi") { Mode = BindingMode.OneWay, Converter = new ToggleConverter() { On = false } });
+            this.rtl.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.Bidi") { Mode = BindingMode.OneWay, Converter = new ToggleConverter() { On = true } });
+            // Each highlight button is checked while the selection has its colour, named as the
+            // button is.
+            ToggleButton[] highlightButtons = { this.NoHighlightButton, this.YellowHighlightButton, this.BrightGreenHighlightButton, this.TurquoiseHighlightButton, this.PinkHighlightButton, this.BlueHighlightButton, this.redHighlightButton, this.DarkBlueHighlightButton, this.TealHighlightButton, this.GreenHighlightButton, this.VioletHighlightButton, this.DarkRedHighlightButton, this.DarkYellowHighlightButton, this.DarkGrayHighlightButton, this.LightGrayHighlightButton, this.BlackHighlightButton };
+            HighlightColor[] highlightColors = { HighlightColor.NoColor, HighlightColor.Yellow, HighlightColor.BrightGreen, HighlightColor.Turquoise, HighlightColor.Pink, HighlightColor.Blue, HighlightColor.Red, HighlightColor.DarkBlue, HighlightColor.Teal, HighlightColor.Green, HighlightColor.Violet, HighlightColor.DarkRed, HighlightColor.DarkYellow, HighlightColor.DarkGray, HighlightColor.LightGray, HighlightColor.Black };
+            for (int i = 0; i < highlightButtons.Length; i++)
+            {
+                highlightButtons[i].SetBinding(ToggleButton.IsCheckedProperty, new Binding("Selection.CharacterFormat.HighlightColor") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = highlightColors[i] } });
+            }
+        }
+
+        private void DirectionButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (richTextBoxAdv != null)
+            {
+                richTextBoxAdv.Selection.ParagraphFormat.Bidi = sender == this.rtl;
+            }
+        }
         #endregion
 
         private void UnWireEvents()
@@ -693,6 +828,14 @@ namespace ELDENO.TextEditor
             this.InsertTableButton.Click -= new RoutedEventHandler(DropDownItem_Click);
             this.ZoomInButton.Click -= new RoutedEventHandler(ZoomInButton_Click);
             this.ZoomOutButton.Click -= new RoutedEventHandler(ZoomOutButton_Click);
+            this.resetZoomButton.Click -= new RoutedEventHandler(ZoomButton_Click);
+            this.fitOnePageButton.Click -= new RoutedEventHandler(ZoomButton_Click);
+            this.fitMultiPagesButton.Click -= new RoutedEventHandler(ZoomButton_Click);
+            this.fitPageWidthButton.Click -= new RoutedEventHandler(ZoomButton_Click);
+            this.pagelayout.Click -= new RoutedEventHandler(LayoutButton_Click);
+            this.weplayout.Click -= new RoutedEventHandler(LayoutButton_Click);
+            this.ltr.Click -= new RoutedEventHandler(DirectionButton_Click);
+            this.rtl.Click -= new RoutedEventHandler(DirectionButton_Click);
         }
 
         private void DisposeListOptions()
@@ -769,17 +912,19 @@ namespace ELDENO.TextEditor
             BindingOperations.ClearAllBindings(this.CellContentAlignBottomRightButton);
         }
 
-        private async void WordExport(string extension)
-        {
-            SaveFileDialog saveFileDialog = new SaveFileDialog()
-            {
-                Filter = "Word Document (*.docx)|*.docx|"
+        private const string DocumentFilter = "Word Document (*.docx)|*.docx|"
                       + "Word 97 - 2003 Document (*.doc)|*.doc|"
                       + "Web Page, Filtered (*.htm,*.html)|*.htm;*.html|"
                       + "Rich Text Format (*.rtf)|*.rtf|"
                       + "Word XML Document (*.xml)|*.xml|"
                       + "Plain Text(*.txt)|*.txt|"
-                      + "XAML File (*.xaml)|*.xaml",
+                      + "XAML File (*.xaml)|*.xaml";
+
+        private async void WordExport(string extension)
+        {
+            SaveFileDialog saveFileDialog = new SaveFileDialog()
+            {
+                Filter = DocumentFilter,
                 FileName = String.IsNullOrEmpty(richTextBoxAdv.DocumentTitle) ? "Document" : richTextBoxAdv.DocumentTitle
             };
             if (saveFileDialog.ShowDialog().Value)
@@ -792,7 +937,14 @@ namespace ELDENO.TextEditor
                     // Unknown extensions fall back to the Word2007 format. A file name without an
                     // extension is not saved at all.
                     FormatType type = GetFormatType(ext);
-                    await richTextBoxAdv.SaveAsync(fileStream, type);
+                    try
+                    {
+                        await richTextBoxAdv.SaveAsync(fileStream, type);
+                    }
+                    catch (NotSupportedException exception)
+                    {
+                        MessageBox.Show(exception.Message, "Save");
+                    }
                     // The stream is disposed only after the asynchronous save has finished
                     // writing.
                     fileStream.Dispose();
