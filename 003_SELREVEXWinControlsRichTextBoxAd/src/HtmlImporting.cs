@@ -210,7 +210,9 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     if (this.paragraph == null && text.Trim().Length == 0)
                         return;
                     ParagraphAdv target = this.EnsureParagraph(owner, blocks);
-                    target.AddSpan(target.Length == 0 ? text.TrimStart() : text, inherited.Clone());
+                    text = target.Length == 0 ? text.TrimStart() : text;
+                    if (text.Length > 0)
+                        target.AddSpan(text, inherited.Clone());
                     return;
                 }
                 string name = node.TagInfo.Name;
