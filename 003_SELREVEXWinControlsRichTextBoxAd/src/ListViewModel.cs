@@ -42,6 +42,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             { "_List_Bullet", n => Bullet(n % 3 == 0 ? "•" : n % 3 == 1 ? "○" : "■") },
         };
 
+        /// <summary>
+        /// Each name's abstract list, built once, to recognise the selection's list by.
+        /// </summary>
+        private static Dictionary<string, AbstractListAdv> listTemplates;
+
         public ListViewModel(SfRichTextBoxAdv richTextBoxAdv)
         {
             this.richTextBoxAdv = richTextBoxAdv;
@@ -62,9 +67,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 ListAdv list = this.richTextBoxAdv == null ? null : this.richTextBoxAdv.Selection.ParagraphFormat.list;
                 if (list == null || list.AbstractList == null)
                     return "NoList";
-                foreach (string name in ListDefinitions.Keys)
-                    if (CreateAbstractList(name).IsSame(list.AbstractList))
-                        return name;
+                if (listTemplates == null)
+                    listTemplates = ListDefinitions.Keys.ToDictionary(name => name, name => CreateAbstractList(name));
+                foreach (KeyValuePair<string, AbstractListAdv> template in listTemplates)
+                    if (template.Value.IsSame(list.AbstractList))
+                        return template.Key;
                 return "NoList";
             }
             set
