@@ -171,9 +171,36 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
     }
 
     /// <summary>
-    /// Table format; its Borders and Shading always exist.
+    /// A format with borders and shading, which exist from the start: the table's and the cell's.
     /// </summary>
-    internal class TableFormat : FormatBase
+    internal abstract class BorderedFormat : FormatBase
+    {
+        private Borders borders;
+        private Shading shading;
+
+        protected BorderedFormat()
+        {
+            this.Borders = new Borders();
+            this.Shading = new Shading();
+        }
+
+        internal Borders Borders
+        {
+            get { return this.borders; }
+            set { this.borders = value; if (value != null) value.OwnerBase = this; }
+        }
+
+        internal Shading Shading
+        {
+            get { return this.shading; }
+            set { this.shading = value; if (value != null) value.OwnerBase = this; }
+        }
+    }
+
+    /// <summary>
+    /// Table format.
+    /// </summary>
+    internal class TableFormat : BorderedFormat
     {
         internal static readonly DependencyProperty LeftMarginProperty = Register("LeftMargin", typeof(double), typeof(TableFormat), 7.2);
         internal static readonly DependencyProperty RightMarginProperty = Register("RightMargin", typeof(double), typeof(TableFormat), 7.2);
@@ -187,15 +214,6 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal static readonly DependencyProperty PreferredWidthTypeProperty = Register("PreferredWidthType", typeof(WidthType), typeof(TableFormat), WidthType.Auto);
         internal static readonly DependencyProperty BidiProperty = Register("Bidi", typeof(bool), typeof(TableFormat), false);
 
-        private Borders borders;
-        private Shading shading;
-
-        internal TableFormat()
-        {
-            this.Borders = new Borders();
-            this.Shading = new Shading();
-        }
-
         internal double LeftMargin { get { return (double)this.GetValue(LeftMarginProperty); } set { this.SetValue(LeftMarginProperty, value); } }
         internal double RightMargin { get { return (double)this.GetValue(RightMarginProperty); } set { this.SetValue(RightMarginProperty, value); } }
         internal double TopMargin { get { return (double)this.GetValue(TopMarginProperty); } set { this.SetValue(TopMarginProperty, value); } }
@@ -207,18 +225,6 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal double PreferredWidth { get { return (double)this.GetValue(PreferredWidthProperty); } set { this.SetValue(PreferredWidthProperty, value); } }
         internal WidthType PreferredWidthType { get { return (WidthType)this.GetValue(PreferredWidthTypeProperty); } set { this.SetValue(PreferredWidthTypeProperty, value); } }
         internal bool Bidi { get { return (bool)this.GetValue(BidiProperty); } set { this.SetValue(BidiProperty, value); } }
-
-        internal Borders Borders
-        {
-            get { return this.borders; }
-            set { this.borders = value; if (value != null) value.OwnerBase = this; }
-        }
-
-        internal Shading Shading
-        {
-            get { return this.shading; }
-            set { this.shading = value; if (value != null) value.OwnerBase = this; }
-        }
     }
 
     /// <summary>
@@ -240,7 +246,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
     /// <summary>
     /// Cell format; a margin that is not set falls back to the table's default cell margin.
     /// </summary>
-    internal class CellFormat : FormatBase
+    internal class CellFormat : BorderedFormat
     {
         internal static readonly DependencyProperty LeftMarginProperty = Register("LeftMargin", typeof(double), typeof(CellFormat), 7.2);
         internal static readonly DependencyProperty RightMarginProperty = Register("RightMargin", typeof(double), typeof(CellFormat), 7.2);
@@ -253,15 +259,6 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal static readonly DependencyProperty PreferredWidthProperty = Register("PreferredWidth", typeof(double), typeof(CellFormat), 0d);
         internal static readonly DependencyProperty CellWidthProperty = Register("CellWidth", typeof(double), typeof(CellFormat), 0d);
 
-        private Borders borders;
-        private Shading shading;
-
-        internal CellFormat()
-        {
-            this.Borders = new Borders();
-            this.Shading = new Shading();
-        }
-
         internal double LeftMargin { get { return this.MarginOf(LeftMarginProperty, TableFormat.LeftMarginProperty); } set { this.SetValue(LeftMarginProperty, value); } }
         internal double RightMargin { get { return this.MarginOf(RightMarginProperty, TableFormat.RightMarginProperty); } set { this.SetValue(RightMarginProperty, value); } }
         internal double TopMargin { get { return this.MarginOf(TopMarginProperty, TableFormat.TopMarginProperty); } set { this.SetValue(TopMarginProperty, value); } }
@@ -269,18 +266,6 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal CellVerticalAlignment VerticalAlignment { get { return (CellVerticalAlignment)this.GetValue(VerticalAlignmentProperty); } set { this.SetValue(VerticalAlignmentProperty, value); } }
         internal WidthType PreferredWidthType { get { return (WidthType)this.GetValue(PreferredWidthTypeProperty); } set { this.SetValue(PreferredWidthTypeProperty, value); } }
         internal double PreferredWidth { get { return (double)this.GetValue(PreferredWidthProperty); } set { this.SetValue(PreferredWidthProperty, value); } }
-
-        internal Borders Borders
-        {
-            get { return this.borders; }
-            set { this.borders = value; if (value != null) value.OwnerBase = this; }
-        }
-
-        internal Shading Shading
-        {
-            get { return this.shading; }
-            set { this.shading = value; if (value != null) value.OwnerBase = this; }
-        }
 
         private double MarginOf(DependencyProperty cellProperty, DependencyProperty tableProperty)
         {
