@@ -312,10 +312,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 if (properties.TableBorders != null)
                 {
                     TableBorders borders = properties.TableBorders;
-                    ReadBorder(format.Borders, Borders.TopProperty, borders.TopBorder);
-                    ReadBorder(format.Borders, Borders.BottomProperty, borders.BottomBorder);
-                    ReadBorder(format.Borders, Borders.LeftProperty, (BorderType)borders.LeftBorder ?? borders.StartBorder);
-                    ReadBorder(format.Borders, Borders.RightProperty, (BorderType)borders.RightBorder ?? borders.EndBorder);
+                    ReadOuterBorders(format.Borders, borders.TopBorder, borders.BottomBorder, (BorderType)borders.LeftBorder ?? borders.StartBorder, (BorderType)borders.RightBorder ?? borders.EndBorder);
                     ReadBorder(format.Borders, Borders.HorizontalProperty, borders.InsideHorizontalBorder);
                     ReadBorder(format.Borders, Borders.VerticalProperty, borders.InsideVerticalBorder);
                 }
@@ -384,12 +381,17 @@ namespace SELREVEX.DocIO.DLS.Convertors
             if (properties.TableCellBorders != null)
             {
                 TableCellBorders borders = properties.TableCellBorders;
-                ReadBorder(format.Borders, Borders.TopProperty, borders.TopBorder);
-                ReadBorder(format.Borders, Borders.BottomProperty, borders.BottomBorder);
-                ReadBorder(format.Borders, Borders.LeftProperty, (BorderType)borders.LeftBorder ?? borders.StartBorder);
-                ReadBorder(format.Borders, Borders.RightProperty, (BorderType)borders.RightBorder ?? borders.EndBorder);
+                ReadOuterBorders(format.Borders, borders.TopBorder, borders.BottomBorder, (BorderType)borders.LeftBorder ?? borders.StartBorder, (BorderType)borders.RightBorder ?? borders.EndBorder);
             }
             ReadShading(format.Shading, properties.Shading);
+        }
+
+        private static void ReadOuterBorders(Borders borders, BorderType top, BorderType bottom, BorderType left, BorderType right)
+        {
+            ReadBorder(borders, Borders.TopProperty, top);
+            ReadBorder(borders, Borders.BottomProperty, bottom);
+            ReadBorder(borders, Borders.LeftProperty, left);
+            ReadBorder(borders, Borders.RightProperty, right);
         }
 
         private static void ReadBorder(Borders borders, DependencyProperty side, BorderType element)
