@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -55,11 +57,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
     }
 
     /// <summary>
-    /// The modal window a Dialog is shown in, owned by the editor's window.
+    /// The modal window a Dialog is shown in, owned by the editor's window. One window serves
+    /// every showing: ending a dialog hides it, and CloseWindow closes it for good.
     /// </summary>
     internal class DialogWindow : Window
     {
         private readonly SfRichTextBoxAdv owner;
+
+        private bool isClosed;
 
         internal DialogWindow(SfRichTextBoxAdv owner)
         {
@@ -71,30 +76,58 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// Shows the dialog modally with the title. The dialog is wired when shown (by its
-        /// template on the first showing, here on later ones) and unwired when the window closes.
-        /// A window cannot be shown again once closed, so each showing uses a new one.
+        /// Shows the dialog modally in this window with the title. The dialog is wired when shown
+        /// (by its template on the first showing, here on later ones) and unwired when it ends.
         /// </summary>
         internal void ShowDialogWindow(Dialog dialog, string title)
         {
-            DialogWindow window = new DialogWindow(this.owner);
-            window.Title = title;
-            window.Owner = this.owner == null ? null : Window.GetWindow(this.owner);
+            this.Title = title;
+            this.Owner = this.owner == null ? null : Window.GetWindow(this.owner);
             bool isTemplateApplied = VisualTreeHelper.GetChildrenCount(dialog) > 0;
-            window.Content = dialog;
-            dialog.Window = window;
+            this.Content = dialog;
+            dialog.Window = this;
             if (isTemplateApplied)
                 dialog.WireUpEventsAndBindings();
             try
             {
-                window.ShowDialog();
+                this.ShowDialog();
             }
             finally
             {
                 dialog.Window = null;
-                window.Content = null;
+                this.Content = null;
                 dialog.UnwireEventsAndBindings();
             }
+        }
+
+        /// <summary>
+        /// Closes the window for good, unless it is closed already (as its owner window closes
+        /// the windows it owns).
+        /// </summary>
+        internal void CloseWindow()
+        {
+            if (!this.isClosed)
+                this.Close();
+        }
+
+        /// <summary>
+        /// Closing while a dialog is shown (its OK or Cancel, or the title bar) only hides the
+        /// window, which ends ShowDialog and keeps the window for the next showing.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (this.Content != null)
+            {
+                e.Cancel = true;
+                this.Hide();
+            }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            this.isClosed = true;
+            base.OnClosed(e);
         }
     }
 }

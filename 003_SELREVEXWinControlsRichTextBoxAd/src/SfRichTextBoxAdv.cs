@@ -39,6 +39,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         private TableOptionsDialog tableOptionsDialog;
         private CellOptionsDialog cellOptionsDialog;
         private BordersAndShadingDialog bordersAndShadingDialog;
+        private DialogWindow dialogWindow;
         private PageFitType pageFitType;
         #endregion
 
@@ -185,6 +186,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         /// </summary>
         internal bool IsLayoutEnabled { get; set; } = true;
 
+        /// <summary>
+        /// The window the editor's own dialogs are shown in, created on first use.
+        /// </summary>
+        internal DialogWindow DialogWindow
+        {
+            get { return this.dialogWindow ?? (this.dialogWindow = new DialogWindow(this)); }
+        }
+
         internal TableDialog TableDialog
         {
             get { return this.tableDialog ?? (this.tableDialog = new TableDialog(this)); }
@@ -260,7 +269,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         {
             SfRichTextBoxAdv richTextBoxAdv = (SfRichTextBoxAdv)sender;
             if (richTextBoxAdv.selection.EditingContext.Type == EditingContextType.Table)
-                new DialogWindow(richTextBoxAdv).ShowDialogWindow(richTextBoxAdv.TableDialog, SfRichTextBoxAdvResourceWrapper.TableDialogTitle);
+                richTextBoxAdv.DialogWindow.ShowDialogWindow(richTextBoxAdv.TableDialog, SfRichTextBoxAdvResourceWrapper.TableDialogTitle);
         }
         #endregion
 
@@ -315,7 +324,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
         #region Dispose
         /// <summary>
-        /// Closes the dialogs and drops the event handlers.
+        /// Closes the dialogs and their windows and drops the event handlers.
         /// </summary>
         public void Dispose()
         {
@@ -331,6 +340,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             this.tableOptionsDialog = null;
             this.cellOptionsDialog = null;
             this.bordersAndShadingDialog = null;
+            if (this.dialogWindow != null)
+                this.dialogWindow.CloseWindow();
+            this.dialogWindow = null;
             this.htmlImportExportSettings.Dispose();
             this.DocumentChanged = null;
             this.SelectionChanged = null;

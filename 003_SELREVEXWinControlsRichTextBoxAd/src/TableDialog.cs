@@ -881,7 +881,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         {
             if (this.optionDialogWindow != null)
             {
-                optionDialogWindow.Close();
+                optionDialogWindow.CloseWindow();
                 optionDialogWindow = null;
             }
 

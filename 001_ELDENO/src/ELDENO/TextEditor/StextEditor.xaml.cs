@@ -32,6 +32,7 @@ namespace ELDENO.TextEditor
         {
             this.InitializeComponent();
             this.Loaded += this.OnSfRichTextRibbonLoaded;
+            this.Unloaded += this.OnUnloaded;
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(SfRichTextRibbon), new FrameworkPropertyMetadata(typeof(SfRichTextRibbon)));
             openWin.Visibility = Visibility.Collapsed;
         }
@@ -130,6 +131,8 @@ namespace ELDENO.TextEditor
             this.rangeslider.Value = 5;
             // The view starts at half size. The zoom buttons keep this factor between 10 and 500.
             this.richTextBoxAdv.ZoomFactor = 50;
+            // Keyboard focus starts in the editor, inside the Print command binding.
+            this.richTextBoxAdv.Focus();
         }
 
         private void FontSizeComboBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
