@@ -35,6 +35,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
         internal static string TableDialogTitle { get { return SR.GetString("TableDialogTitle"); } }
 
+        internal static string InsertTableDialogTitle { get { return SR.GetString("InsertTableDialogTitle"); } }
+
         internal static string TableOptionsDialogTitle { get { return SR.GetString("TableOptionsDialogTitle"); } }
 
         internal static string BordersShadingDialogTitle { get { return SR.GetString("BordersShadingDialogTitle"); } }

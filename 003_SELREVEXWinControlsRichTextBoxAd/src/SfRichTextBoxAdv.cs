@@ -39,6 +39,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         private TableOptionsDialog tableOptionsDialog;
         private CellOptionsDialog cellOptionsDialog;
         private BordersAndShadingDialog bordersAndShadingDialog;
+        private InsertTableDialog insertTableDialog;
         private DialogWindow dialogWindow;
         private PageFitType pageFitType;
         #endregion
@@ -53,6 +54,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         /// Opens the table properties dialog when the selection is in a table.
         /// </summary>
         public static readonly RoutedCommand ShowTableDialogCommand = new RoutedCommand("ShowTableDialog", typeof(SfRichTextBoxAdv));
+
+        /// <summary>
+        /// Opens the dialog that asks for the columns and rows of a table to insert.
+        /// </summary>
+        public static readonly RoutedCommand ShowInsertTableDialogCommand = new RoutedCommand("ShowInsertTableDialog", typeof(SfRichTextBoxAdv));
 
         /// <summary>
         /// Declared for the encrypt-document dialog; no handler is registered for it.
@@ -78,6 +84,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         {
             CommandManager.RegisterClassCommandBinding(typeof(SfRichTextBoxAdv), new CommandBinding(InsertTableCommand, OnInsertTableExecuted, OnCanEdit));
             CommandManager.RegisterClassCommandBinding(typeof(SfRichTextBoxAdv), new CommandBinding(ShowTableDialogCommand, OnShowTableDialogExecuted, OnCanShowTableDialog));
+            CommandManager.RegisterClassCommandBinding(typeof(SfRichTextBoxAdv), new CommandBinding(ShowInsertTableDialogCommand, OnShowInsertTableDialogExecuted, OnCanEdit));
         }
 
         /// <summary>
@@ -199,6 +206,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             get { return this.tableDialog ?? (this.tableDialog = new TableDialog(this)); }
         }
 
+        internal InsertTableDialog InsertTableDialog
+        {
+            get { return this.insertTableDialog ?? (this.insertTableDialog = new InsertTableDialog(this)); }
+        }
+
         internal TableOptionsDialog TableOptionsDialog
         {
             get { return this.tableOptionsDialog ?? (this.tableOptionsDialog = new TableOptionsDialog(this)); }
@@ -271,6 +283,12 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             if (richTextBoxAdv.selection.EditingContext.Type == EditingContextType.Table)
                 richTextBoxAdv.DialogWindow.ShowDialogWindow(richTextBoxAdv.TableDialog, SfRichTextBoxAdvResourceWrapper.TableDialogTitle);
         }
+
+        private static void OnShowInsertTableDialogExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            SfRichTextBoxAdv richTextBoxAdv = (SfRichTextBoxAdv)sender;
+            richTextBoxAdv.DialogWindow.ShowDialogWindow(richTextBoxAdv.InsertTableDialog, SfRichTextBoxAdvResourceWrapper.InsertTableDialogTitle);
+        }
         #endregion
 
         #region Load, save and print
@@ -336,10 +354,13 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 this.cellOptionsDialog.Dispose();
             if (this.bordersAndShadingDialog != null)
                 this.bordersAndShadingDialog.Dispose();
+            if (this.insertTableDialog != null)
+                this.insertTableDialog.Dispose();
             this.tableDialog = null;
             this.tableOptionsDialog = null;
             this.cellOptionsDialog = null;
             this.bordersAndShadingDialog = null;
+            this.insertTableDialog = null;
             if (this.dialogWindow != null)
                 this.dialogWindow.CloseWindow();
             this.dialogWindow = null;

@@ -287,6 +287,8 @@ namespace ELDENO.TextEditor
             this.rtl.Click += new RoutedEventHandler(DirectionButton_Click);
             this.TablePicker.Command = SfRichTextBoxAdv.InsertTableCommand;
             this.TablePicker.CommandTarget = this.richTextBoxAdv;
+            this.InsertTableButton.Command = SfRichTextBoxAdv.ShowInsertTableDialogCommand;
+            this.InsertTableButton.CommandTarget = this.richTextBoxAdv;
             this.TablePropertiesButton.Command = SfRichTextBoxAdv.ShowTableDialogCommand;
             this.TablePropertiesButton.CommandTarget = this.richTextBoxAdv;
             this.InitFormatBindings();
