@@ -199,18 +199,20 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         {
             TableFormat format = table.TableFormat;
             WpfTable wpfTable = new WpfTable();
-            wpfTable.CellSpacing = format.CellSpacing;
+            // WPF refuses negative spacing, margins and padding: the view draws a negative value as 0,
+            // and the model keeps it.
+            wpfTable.CellSpacing = Math.Max(0, format.CellSpacing);
             wpfTable.FlowDirection = format.Bidi ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
             double free = Math.Max(0, table.ContainerWidth - table.Width);
             double left = format.TableAlignment == TableAlignment.Center ? free / 2 : format.TableAlignment == TableAlignment.Right ? free : format.LeftIndent;
-            wpfTable.Margin = new Thickness(left, 0, 0, 0);
+            wpfTable.Margin = new Thickness(Math.Max(0, left), 0, 0, 0);
             if (format.Shading.BackgroundColor.A > 0)
                 wpfTable.Background = new SolidColorBrush(format.Shading.BackgroundColor);
             if (table.Rows.Count > 0)
             {
                 int columns = table.Rows.Max(row => row.Cells.Count);
                 foreach (TableCellAdv cell in table.Rows.First(row => row.Cells.Count == columns).Cells)
-                    wpfTable.Columns.Add(new TableColumn() { Width = new GridLength(cell.Width) });
+                    wpfTable.Columns.Add(new TableColumn() { Width = new GridLength(Math.Max(0, cell.Width)) });
             }
             TableRowGroup group = new TableRowGroup();
             for (int r = 0; r < table.Rows.Count; r++)
@@ -234,7 +236,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             CellFormat format = cell.CellFormat;
             Borders tableBorders = cell.OwnerTable.TableFormat.Borders;
             WpfTableCell wpfCell = new WpfTableCell();
-            wpfCell.Padding = new Thickness(format.LeftMargin, format.TopMargin, format.RightMargin, format.BottomMargin);
+            wpfCell.Padding = new Thickness(Math.Max(0, format.LeftMargin), Math.Max(0, format.TopMargin), Math.Max(0, format.RightMargin), Math.Max(0, format.BottomMargin));
             Border left = format.Borders.Left ?? (firstColumn ? tableBorders.Left : tableBorders.Vertical);
             Border right = format.Borders.Right ?? (lastColumn ? tableBorders.Right : tableBorders.Vertical);
             Border top = format.Borders.Top ?? (firstRow ? tableBorders.Top : tableBorders.Horizontal);

@@ -644,7 +644,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         /// <summary>
         /// Applies the table properties dialog: the table format replaces the table's, the row
         /// format goes to the selected rows and the cell format to the selected cells. A null
-        /// format leaves its part unchanged.
+        /// format, or a cell format's null borders or shading, leaves its part unchanged.
         /// </summary>
         internal void OnTableProperties(TableFormat tableFormat, RowFormat rowFormat, CellFormat cellFormat, bool resetTableBorders, bool hasTableShading, byte resetTableBorderFlags)
         {
@@ -671,7 +671,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                         cell.CellFormat.ClearPropertyValue(RichTextBoxAdv.CellFormat.PreferredWidthProperty);
                         cell.CellFormat.ClearPropertyValue(RichTextBoxAdv.CellFormat.PreferredWidthTypeProperty);
                     }
-                    ApplyBorders(cell.CellFormat.Borders, cellFormat.Borders, true, 0);
+                    if (cellFormat.Borders != null)
+                        ApplyBorders(cell.CellFormat.Borders, cellFormat.Borders, true, 0);
                     if (cellFormat.Shading != null)
                         cell.CellFormat.Shading.CopyFormat(cellFormat.Shading);
                 }

@@ -280,8 +280,13 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             get { return cellPreferredWidthType; }
             set
             {
+                // An Auto width has no unit, so switching from or to Auto keeps the number as it
+                // is.
+                bool wasSkipping = skipUpdating;
+                skipUpdating = wasSkipping || cellPreferredWidthType == WidthType.Auto || value == WidthType.Auto;
                 cellPreferredWidthType = value;
                 NotifyPropertyChanged("CellPreferredWidthType");
+                skipUpdating = wasSkipping;
             }
         }
 
@@ -550,14 +555,12 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     }
                 }
 
-                // Keeps the selected cell's borders and shading in the new cell format unless the
-                // cell borders dialog updated them.
+                // Each selected cell keeps its own borders and shading unless the cell borders
+                // dialog updated them.
                 if (cellFormat != null && !IsCellBordersAndShadingUpdated)
                 {
-                    if (SelectedCell.CellFormat.Borders != null)
-                        cellFormat.Borders.CopyFormat(SelectedCell.CellFormat.Borders);
-                    if (SelectedCell.CellFormat.Shading != null)
-                        cellFormat.Shading.CopyFormat(SelectedCell.CellFormat.Shading);
+                    cellFormat.Borders = null;
+                    cellFormat.Shading = null;
                 }
 
                 // Border reset data is read from the borders dialog only when that dialog changed
@@ -696,6 +699,15 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 case "TableAlignment":
                     ShowOrHideLeftIndentButton(this.GetLogicalTableAlignment());
                     break;
+
+                // Checking the cell width box gives an Auto width a unit, Pixel, so the number
+                // entered is the width.
+                case "HasCellWidth":
+                    {
+                        if (this.HasCellWidth == true && this.CellPreferredWidthType == WidthType.Auto)
+                            this.CellPreferredWidthType = WidthType.Pixel;
+                        break;
+                    }
 
                 // Checking the table width box forces the Pixel type without conversion, so the
                 // shown number is kept as it is.
