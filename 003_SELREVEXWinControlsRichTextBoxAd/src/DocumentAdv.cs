@@ -220,18 +220,22 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// The runs that lie between two offsets, after splitting at both.
+        /// The runs that overlap the text between two offsets; split at both first, they lie
+        /// within it. Reading without splitting leaves the runs as they are.
         /// </summary>
-        internal List<SpanAdv> GetSpans(int startOffset, int endOffset)
+        internal List<SpanAdv> GetSpans(int startOffset, int endOffset, bool split)
         {
-            this.SplitAt(startOffset);
-            this.SplitAt(endOffset);
+            if (split)
+            {
+                this.SplitAt(startOffset);
+                this.SplitAt(endOffset);
+            }
             List<SpanAdv> spans = new List<SpanAdv>();
             int start = 0;
             foreach (SpanAdv span in this.Inlines)
             {
                 int end = start + span.Text.Length;
-                if (start >= startOffset && end <= endOffset && span.Text.Length > 0)
+                if (start < endOffset && end > startOffset)
                     spans.Add(span);
                 start = end;
             }

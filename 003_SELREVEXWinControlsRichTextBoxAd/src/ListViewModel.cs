@@ -12,7 +12,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
     /// Names the list of the selection and applies a list by name. The names are the ribbon's:
     /// "_Bullet_Dot|Circle|Square|Flower|Arrow|Tick", "_Numbering_Number_Dot|Number_Brace|UpRoman|
     /// UpLetter|LowLetter_Brace|LowLetter_Dot|LowRoman" and "_List_Normal|Multilevel|Bullet";
-    /// "NoList" means no list and, when set, removes it.
+    /// "NoList" means that no selected paragraph is in a list and, when set, removes the list.
     /// </summary>
     public class ListViewModel : INotifyPropertyChanged
     {
@@ -57,22 +57,26 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// The name of the selection's list; "NoList" when the selection has none or mixed lists,
-        /// or when its list is not one of the ribbon's.
+        /// The name of the selection's list: "NoList" when no selected paragraph is in a list,
+        /// null for mixed lists, and "_Bullet" or "_Numbering", which no button names, for a list
+        /// that is not one of the ribbon's.
         /// </summary>
         public string ListName
         {
             get
             {
-                ListAdv list = this.richTextBoxAdv == null ? null : this.richTextBoxAdv.Selection.ParagraphFormat.list;
-                if (list == null || list.AbstractList == null)
+                if (this.richTextBoxAdv == null || !this.richTextBoxAdv.Selection.GetParagraphs().Any(paragraph => paragraph.ParagraphFormat.ListFormat.List != null))
                     return "NoList";
+                ListAdv list = this.richTextBoxAdv.Selection.ParagraphFormat.list;
+                if (list == null || list.AbstractList == null)
+                    return null;
                 if (listTemplates == null)
                     listTemplates = ListDefinitions.Keys.ToDictionary(name => name, name => CreateAbstractList(name));
                 foreach (KeyValuePair<string, AbstractListAdv> template in listTemplates)
                     if (template.Value.IsSame(list.AbstractList))
                         return template.Key;
-                return "NoList";
+                ListLevelAdv first = list.GetListLevel(0);
+                return first != null && first.ListLevelPattern == ListLevelPattern.Bullet ? "_Bullet" : "_Numbering";
             }
             set
             {
@@ -141,8 +145,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
     }
 
     /// <summary>
-    /// Checks a button when the bound name equals the converter parameter; checking the button
-    /// sets the name to the parameter, and unchecking it changes nothing.
+    /// Checks a button when the bound name equals the converter parameter. A click sets the name
+    /// to the parameter: one on the checked button sets the name it has, and the button shows it
+    /// checked again.
     /// </summary>
     public class ListToggleConverter : IValueConverter
     {
@@ -153,7 +158,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is bool && (bool)value ? parameter : Binding.DoNothing;
+            return parameter;
         }
     }
 

@@ -173,7 +173,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// The selected paragraphs in reading order.
+        /// The selected paragraphs in reading order. A selection that ends at the start of a
+        /// later paragraph does not take that paragraph in.
         /// </summary>
         internal List<ParagraphAdv> GetParagraphs()
         {
@@ -182,13 +183,16 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             List<ParagraphAdv> paragraphs = this.owner.Document.GetParagraphs();
             int from = paragraphs.IndexOf(this.First.Paragraph);
             int to = paragraphs.IndexOf(this.Last.Paragraph);
+            if (to > from && this.Last.Offset == 0)
+                to--;
             return paragraphs.GetRange(from, to - from + 1);
         }
 
         /// <summary>
-        /// The selected runs, split at the selection's ends. An empty selection has none.
+        /// The selected runs, split at the selection's ends when they are to be formatted; read
+        /// without splitting, the runs the selection overlaps. An empty selection has none.
         /// </summary>
-        private List<SpanAdv> GetSpans()
+        private List<SpanAdv> GetSpans(bool split)
         {
             List<SpanAdv> spans = new List<SpanAdv>();
             TextPosition first = this.First;
@@ -197,7 +201,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             {
                 int from = paragraph == first.Paragraph ? first.Offset : 0;
                 int to = paragraph == last.Paragraph ? last.Offset : paragraph.Length;
-                spans.AddRange(paragraph.GetSpans(from, to));
+                spans.AddRange(paragraph.GetSpans(from, to, split));
             }
             return spans;
         }
@@ -267,7 +271,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 }
                 else
                 {
-                    characterFormats.AddRange(this.GetSpans().Select(span => span.CharacterFormat));
+                    characterFormats.AddRange(this.GetSpans(false).Select(span => span.CharacterFormat));
                     if (characterFormats.Count == 0)
                         characterFormats.Add(new CharacterFormat());
                 }
@@ -347,7 +351,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             }
             else
             {
-                foreach (SpanAdv span in this.GetSpans())
+                foreach (SpanAdv span in this.GetSpans(true))
                     span.CharacterFormat.SetValue(property, value);
             }
             this.OnFormatChanged();
