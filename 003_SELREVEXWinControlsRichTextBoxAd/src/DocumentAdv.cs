@@ -199,6 +199,18 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
+        /// A line break read from a file: the text after it goes on in a new paragraph of this
+        /// one's format, added to the blocks after this one, as an HTML &lt;br&gt; does.
+        /// </summary>
+        internal ParagraphAdv BreakLine(List<BlockAdv> blocks)
+        {
+            ParagraphAdv next = new ParagraphAdv(this.Owner);
+            next.ParagraphFormat.CopyLocalValues(this.ParagraphFormat);
+            blocks.Insert(blocks.IndexOf(this) + 1, next);
+            return next;
+        }
+
+        /// <summary>
         /// Splits the run that crosses the offset, so a run boundary falls exactly on it.
         /// </summary>
         internal void SplitAt(int offset)

@@ -22,7 +22,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 case FormatType.Txt:
                     return LoadText(new StreamReader(stream, Encoding.UTF8, true).ReadToEnd());
                 case FormatType.Html:
-                    return HtmlImporting.ConvertToDocumentAdv(new StreamReader(stream, Encoding.UTF8, true).ReadToEnd(), settings);
+                    return HtmlImporting.ConvertToDocumentAdv(HtmlImporting.Decode(stream), settings);
                 case FormatType.Rtf:
                 case FormatType.Xaml:
                     FlowDocument flowDocument = new FlowDocument();

@@ -12,6 +12,7 @@ using Borders = SELREVEX.Win.Controls.RichTextBoxAdv.Borders;
 using Color = System.Windows.Media.Color;
 using FontFamily = System.Windows.Media.FontFamily;
 using Shading = SELREVEX.Win.Controls.RichTextBoxAdv.Shading;
+using Style = DocumentFormat.OpenXml.Wordprocessing.Style;
 using TextAlignment = System.Windows.TextAlignment;
 using Underline = SELREVEX.SH.Ogl.Rehber.Underline;
 using WP = DocumentFormat.OpenXml.Wordprocessing;
@@ -92,7 +93,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
             SectionAdv section = documentAdv.Sections[0];
             section.Blocks.Clear();
             Dictionary<int, ListAdv> lists = ReadNumbering(document.Numbering, documentAdv);
-            AddBlocks(document.Body.ChildElements, section, section.Blocks, lists);
+            AddBlocks(document.Body.ChildElements, section, section.Blocks, lists, document.Styles);
             if (section.Blocks.Count == 0)
                 section.Blocks.Add(new ParagraphAdv(section));
             SectionProperties sectionProperties = document.Body.Elements<SectionProperties>().FirstOrDefault();
@@ -123,7 +124,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     NumberFormatValues format = level.NumberingFormat != null && level.NumberingFormat.Val != null ? level.NumberingFormat.Val.Value : NumberFormatValues.Decimal;
                     levelAdv.ListLevelPattern = WordValues.Patterns.Where(item => item.Value == format).Select(item => item.Key).DefaultIfEmpty(ListLevelPattern.Arabic).First();
                     if (level.LevelText != null && level.LevelText.Val != null)
-                        levelAdv.NumberFormat = level.LevelText.Val.Value;
+                        levelAdv.NumberFormat = ReadableBullet(level.LevelText.Val.Value);
                     if (level.StartNumberingValue != null && level.StartNumberingValue.Val != null)
                         levelAdv.StartAt = level.StartNumberingValue.Val.Value;
                     Indentation indentation = level.PreviousParagraphProperties != null ? level.PreviousParagraphProperties.Indentation : null;
@@ -149,27 +150,106 @@ namespace SELREVEX.DocIO.DLS.Convertors
             return lists;
         }
 
-        private static void AddBlocks(IEnumerable<OpenXmlElement> elements, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists)
+        /// <summary>
+        /// Word's bullets in the Symbol and Wingdings fonts are characters of the private use
+        /// area, which read as boxes in any other font: they become the Unicode bullets they show.
+        /// </summary>
+        private static string ReadableBullet(string text)
+        {
+            switch (text)
+            {
+                case "\uF0B7": return "•";
+                case "\uF0A7": return "■";
+                case "\uF0D8": return "➢";
+                case "\uF0FC": return "✓";
+                case "\uF076": return "❖";
+                default: return text;
+            }
+        }
+
+        private static void AddBlocks(IEnumerable<OpenXmlElement> elements, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles)
         {
             foreach (OpenXmlElement element in elements)
             {
                 if (element is WP.Paragraph)
-                    blocks.Add(CreateParagraph((WP.Paragraph)element, owner, lists));
+                    AddParagraph((WP.Paragraph)element, owner, blocks, lists, styles);
                 else if (element is WP.Table)
-                    blocks.Add(CreateTable((WP.Table)element, owner, lists));
+                    blocks.Add(CreateTable((WP.Table)element, owner, lists, styles));
                 else if (element is SdtBlock)
-                    AddBlocks(element.Descendants<SdtContentBlock>().SelectMany(content => content.ChildElements), owner, blocks, lists);
+                    AddBlocks(element.Descendants<SdtContentBlock>().SelectMany(content => content.ChildElements), owner, blocks, lists, styles);
             }
         }
 
-        private static ParagraphAdv CreateParagraph(WP.Paragraph element, object owner, Dictionary<int, ListAdv> lists)
+        /// <summary>
+        /// A style and the styles it is based on, the base first; with no id, the default style
+        /// of the type. Empty without a style sheet.
+        /// </summary>
+        private static List<Style> GetStyleChain(Styles styles, string styleId, StyleValues type)
+        {
+            List<Style> chain = new List<Style>();
+            if (styles == null)
+                return chain;
+            Style style = styles.Elements<Style>().FirstOrDefault(item => styleId != null ? item.StyleId == styleId : item.Type != null && item.Type.Value == type && item.Default != null && item.Default.Value);
+            while (style != null && !chain.Contains(style))
+            {
+                chain.Insert(0, style);
+                string basedOn = style.BasedOn != null ? style.BasedOn.Val : null;
+                style = basedOn == null ? null : styles.Elements<Style>().FirstOrDefault(item => item.StyleId == basedOn);
+            }
+            return chain;
+        }
+
+        /// <summary>
+        /// Adds the paragraph; a line break in it goes on in a new paragraph of the same format.
+        /// Its format is read from the document defaults, then its style and the styles that one
+        /// is based on, then its own properties, each setting only what it holds.
+        /// </summary>
+        private static void AddParagraph(WP.Paragraph element, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles)
         {
             ParagraphAdv paragraph = new ParagraphAdv(owner);
-            ParagraphFormat format = paragraph.ParagraphFormat;
-            ParagraphProperties properties = element.ParagraphProperties;
+            blocks.Add(paragraph);
+            ParagraphProperties ownProperties = element.ParagraphProperties;
+            List<Style> chain = GetStyleChain(styles, ownProperties != null && ownProperties.ParagraphStyleId != null ? ownProperties.ParagraphStyleId.Val : null, StyleValues.Paragraph);
+            DocDefaults defaults = styles != null ? styles.DocDefaults : null;
+            ReadParagraphProperties(paragraph.ParagraphFormat, defaults != null && defaults.ParagraphPropertiesDefault != null ? defaults.ParagraphPropertiesDefault.ParagraphPropertiesBaseStyle : null, lists);
+            foreach (Style style in chain)
+                ReadParagraphProperties(paragraph.ParagraphFormat, style.StyleParagraphProperties, lists);
+            ReadParagraphProperties(paragraph.ParagraphFormat, ownProperties, lists);
+            foreach (WP.Run run in element.Descendants<WP.Run>())
+            {
+                CharacterFormat format = new CharacterFormat();
+                ReadRunProperties(format, defaults != null && defaults.RunPropertiesDefault != null ? defaults.RunPropertiesDefault.RunPropertiesBaseStyle : null);
+                foreach (Style style in chain)
+                    ReadRunProperties(format, style.StyleRunProperties);
+                if (run.RunProperties != null && run.RunProperties.RunStyle != null)
+                    foreach (Style style in GetStyleChain(styles, run.RunProperties.RunStyle.Val, StyleValues.Character))
+                        ReadRunProperties(format, style.StyleRunProperties);
+                ReadRunProperties(format, run.RunProperties);
+                string text = string.Empty;
+                foreach (OpenXmlElement child in run.ChildElements)
+                {
+                    if (child is WP.Text)
+                        text += ((WP.Text)child).Text;
+                    else if (child is TabChar)
+                        text += "\t";
+                    else if (child is Break || child is CarriageReturn)
+                    {
+                        if (text.Length > 0)
+                            paragraph.AddSpan(text, format.Clone());
+                        text = string.Empty;
+                        paragraph = paragraph.BreakLine(blocks);
+                    }
+                }
+                if (text.Length > 0)
+                    paragraph.AddSpan(text, format);
+            }
+        }
+
+        private static void ReadParagraphProperties(ParagraphFormat format, OpenXmlElement properties, Dictionary<int, ListAdv> lists)
+        {
             if (properties != null)
             {
-                NumberingProperties numbering = properties.NumberingProperties;
+                NumberingProperties numbering = properties.GetFirstChild<NumberingProperties>();
                 ListAdv list;
                 if (numbering != null && numbering.NumberingId != null && numbering.NumberingId.Val != null && lists.TryGetValue(numbering.NumberingId.Val.Value, out list))
                 {
@@ -180,7 +260,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     format.LeftIndent = levelAdv != null ? levelAdv.LeftIndent : 48;
                     format.FirstLineIndent = -24;
                 }
-                Indentation indentation = properties.Indentation;
+                Indentation indentation = properties.GetFirstChild<Indentation>();
                 if (indentation != null)
                 {
                     if (indentation.Left != null || indentation.Start != null)
@@ -192,7 +272,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     else if (indentation.Hanging != null)
                         format.FirstLineIndent = -WordValues.Pixels(indentation.Hanging.Value);
                 }
-                SpacingBetweenLines spacing = properties.SpacingBetweenLines;
+                SpacingBetweenLines spacing = properties.GetFirstChild<SpacingBetweenLines>();
                 if (spacing != null)
                 {
                     if (spacing.Before != null)
@@ -207,26 +287,22 @@ namespace SELREVEX.DocIO.DLS.Convertors
                         format.LineSpacing = format.LineSpacingType == LineSpacingType.Multiple ? line / 240 : line / 15;
                     }
                 }
-                if (properties.Justification != null && properties.Justification.Val != null)
+                Justification justificationElement = properties.GetFirstChild<Justification>();
+                if (justificationElement != null && justificationElement.Val != null)
                 {
-                    JustificationValues justification = properties.Justification.Val.Value;
+                    JustificationValues justification = justificationElement.Val.Value;
                     if (justification == JustificationValues.Center)
                         format.TextAlignment = TextAlignment.Center;
                     else if (justification == JustificationValues.Right || justification == JustificationValues.End)
                         format.TextAlignment = TextAlignment.Right;
                     else if (justification == JustificationValues.Both || justification == JustificationValues.Distribute)
                         format.TextAlignment = TextAlignment.Justify;
+                    else
+                        format.TextAlignment = TextAlignment.Left;
                 }
-                if (IsOn(properties.BiDi))
-                    format.Bidi = true;
+                if (properties.GetFirstChild<BiDi>() != null)
+                    format.Bidi = IsOn(properties.GetFirstChild<BiDi>());
             }
-            foreach (WP.Run run in element.Descendants<WP.Run>())
-            {
-                string text = string.Concat(run.ChildElements.Select(child => child is WP.Text ? ((WP.Text)child).Text : child is TabChar ? "\t" : string.Empty));
-                if (text.Length > 0)
-                    paragraph.AddSpan(text, CreateCharacterFormat(run.RunProperties));
-            }
-            return paragraph;
         }
 
         private static bool IsOn(OnOffType value)
@@ -234,45 +310,46 @@ namespace SELREVEX.DocIO.DLS.Convertors
             return value != null && (value.Val == null || value.Val.Value);
         }
 
-        private static CharacterFormat CreateCharacterFormat(RunProperties properties)
+        /// <summary>
+        /// Sets the character values that run properties, a style's or the defaults', hold.
+        /// </summary>
+        private static void ReadRunProperties(CharacterFormat format, OpenXmlElement properties)
         {
-            CharacterFormat format = new CharacterFormat();
             if (properties == null)
-                return format;
-            RunFonts fonts = properties.RunFonts;
+                return;
+            RunFonts fonts = properties.GetFirstChild<RunFonts>();
             if (fonts != null && (fonts.Ascii != null || fonts.HighAnsi != null))
                 format.FontFamily = new FontFamily((fonts.Ascii ?? fonts.HighAnsi).Value);
             double halfPoints;
-            if (properties.FontSize != null && double.TryParse(properties.FontSize.Val, NumberStyles.Float, CultureInfo.InvariantCulture, out halfPoints))
+            FontSize size = properties.GetFirstChild<FontSize>();
+            if (size != null && double.TryParse(size.Val, NumberStyles.Float, CultureInfo.InvariantCulture, out halfPoints))
                 format.FontSize = halfPoints / 2;
-            Color? color = properties.Color != null && properties.Color.Val != null ? WordValues.ParseHex(properties.Color.Val.Value) : null;
+            WP.Color colorElement = properties.GetFirstChild<WP.Color>();
+            Color? color = colorElement != null && colorElement.Val != null ? WordValues.ParseHex(colorElement.Val.Value) : null;
             if (color.HasValue)
                 format.FontColor = color.Value;
-            if (IsOn(properties.Bold))
-                format.Bold = true;
-            if (IsOn(properties.Italic))
-                format.Italic = true;
-            if (properties.Underline != null && properties.Underline.Val != null && properties.Underline.Val.Value != UnderlineValues.None)
-                format.Underline = properties.Underline.Val.Value == UnderlineValues.Double ? Underline.Double : Underline.Single;
-            if (IsOn(properties.Strike))
-                format.StrikeThrough = StrikeThrough.SingleStrike;
-            if (IsOn(properties.DoubleStrike))
+            if (properties.GetFirstChild<WP.Bold>() != null)
+                format.Bold = IsOn(properties.GetFirstChild<WP.Bold>());
+            if (properties.GetFirstChild<WP.Italic>() != null)
+                format.Italic = IsOn(properties.GetFirstChild<WP.Italic>());
+            WP.Underline underline = properties.GetFirstChild<WP.Underline>();
+            if (underline != null && underline.Val != null)
+                format.Underline = underline.Val.Value == UnderlineValues.None ? Underline.None : underline.Val.Value == UnderlineValues.Double ? Underline.Double : Underline.Single;
+            if (properties.GetFirstChild<Strike>() != null)
+                format.StrikeThrough = IsOn(properties.GetFirstChild<Strike>()) ? StrikeThrough.SingleStrike : StrikeThrough.None;
+            if (IsOn(properties.GetFirstChild<DoubleStrike>()))
                 format.StrikeThrough = StrikeThrough.DoubleStrike;
-            if (properties.VerticalTextAlignment != null && properties.VerticalTextAlignment.Val != null)
-            {
-                if (properties.VerticalTextAlignment.Val.Value == VerticalPositionValues.Subscript)
-                    format.BaselineAlignment = BaselineAlignment.Subscript;
-                else if (properties.VerticalTextAlignment.Val.Value == VerticalPositionValues.Superscript)
-                    format.BaselineAlignment = BaselineAlignment.Superscript;
-            }
-            if (properties.Highlight != null && properties.Highlight.Val != null)
-                format.HighlightColor = WordValues.Highlights.Where(item => item.Value == properties.Highlight.Val.Value).Select(item => item.Key).DefaultIfEmpty(HighlightColor.NoColor).First();
-            if (IsOn(properties.RightToLeftText))
-                format.Bidi = true;
-            return format;
+            VerticalTextAlignment baseline = properties.GetFirstChild<VerticalTextAlignment>();
+            if (baseline != null && baseline.Val != null)
+                format.BaselineAlignment = baseline.Val.Value == VerticalPositionValues.Subscript ? BaselineAlignment.Subscript : baseline.Val.Value == VerticalPositionValues.Superscript ? BaselineAlignment.Superscript : BaselineAlignment.Baseline;
+            Highlight highlight = properties.GetFirstChild<Highlight>();
+            if (highlight != null && highlight.Val != null)
+                format.HighlightColor = WordValues.Highlights.Where(item => item.Value == highlight.Val.Value).Select(item => item.Key).DefaultIfEmpty(HighlightColor.NoColor).First();
+            if (properties.GetFirstChild<RightToLeftText>() != null)
+                format.Bidi = IsOn(properties.GetFirstChild<RightToLeftText>());
         }
 
-        private static TableAdv CreateTable(WP.Table element, object owner, Dictionary<int, ListAdv> lists)
+        private static TableAdv CreateTable(WP.Table element, object owner, Dictionary<int, ListAdv> lists, Styles styles)
         {
             TableAdv table = new TableAdv(owner);
             TableFormat format = table.TableFormat;
@@ -339,7 +416,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 {
                     TableCellAdv cell = new TableCellAdv(row);
                     ReadCellProperties(cell.CellFormat, cellElement.TableCellProperties);
-                    AddBlocks(cellElement.ChildElements, cell, cell.Blocks, lists);
+                    AddBlocks(cellElement.ChildElements, cell, cell.Blocks, lists, styles);
                     if (cell.Blocks.Count == 0)
                         cell.Blocks.Add(new ParagraphAdv(cell));
                     row.Cells.Add(cell);
@@ -537,6 +614,9 @@ namespace SELREVEX.DocIO.DLS.Convertors
         {
             TableFormat format = table.TableFormat;
             TableProperties properties = new TableProperties();
+            // The schema puts bidiVisual before the width and the rest of the table properties.
+            if (format.Bidi)
+                properties.Append(new BiDiVisual());
             if (format.PreferredWidthType == WidthType.Percent)
                 properties.Append(new TableWidth() { Type = TableWidthUnitValues.Pct, Width = ((int)Math.Round(format.PreferredWidth * 50)).ToString(CultureInfo.InvariantCulture) });
             else if (format.PreferredWidthType == WidthType.Pixel && format.PreferredWidth > 0)
@@ -557,8 +637,6 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 new TableCellLeftMargin() { Type = TableWidthValues.Dxa, Width = (short)Math.Round(format.LeftMargin * 15) },
                 new BottomMargin() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(format.BottomMargin) },
                 new TableCellRightMargin() { Type = TableWidthValues.Dxa, Width = (short)Math.Round(format.RightMargin * 15) }));
-            if (format.Bidi)
-                properties.Append(new BiDiVisual());
             WP.Table element = new WP.Table(properties);
             TableGrid grid = new TableGrid();
             if (table.Rows.Count > 0)

@@ -33,7 +33,7 @@ namespace SELREVEX.DocIO.DLS.Convertors.DocIO.RTF
             foreach (Block block in blocks)
             {
                 if (block is Paragraph)
-                    target.Add(CreateParagraph(owner, (Paragraph)block));
+                    AddParagraph(owner, target, (Paragraph)block);
                 else if (block is List)
                     AddList(document, owner, target, (List)block, 0);
                 else if (block is WpfTable)
@@ -91,9 +91,10 @@ namespace SELREVEX.DocIO.DLS.Convertors.DocIO.RTF
             }
         }
 
-        private static ParagraphAdv CreateParagraph(object owner, Paragraph wpfParagraph)
+        private static void AddParagraph(object owner, List<BlockAdv> target, Paragraph wpfParagraph)
         {
             ParagraphAdv paragraph = new ParagraphAdv(owner);
+            target.Add(paragraph);
             ParagraphFormat format = paragraph.ParagraphFormat;
             if (wpfParagraph.Margin.Left != 0)
                 format.LeftIndent = wpfParagraph.Margin.Left;
@@ -114,16 +115,16 @@ namespace SELREVEX.DocIO.DLS.Convertors.DocIO.RTF
                 format.LineSpacingType = LineSpacingType.Exactly;
                 format.LineSpacing = wpfParagraph.LineHeight;
             }
-            AddInlines(paragraph, wpfParagraph.Inlines, null, BaselineAlignment.Baseline);
-            return paragraph;
+            AddInlines(paragraph, target, wpfParagraph.Inlines, null, BaselineAlignment.Baseline);
         }
 
         /// <summary>
         /// Adds the runs of an inline tree. Font, colour, weight, style and decorations are read
         /// from each run, where WPF resolves them through its parents; background and baseline are
-        /// not inherited in WPF, so they are passed down.
+        /// not inherited in WPF, so they are passed down. A line break goes on in a new paragraph
+        /// of the same format; the paragraph the text ends in is returned.
         /// </summary>
-        private static void AddInlines(ParagraphAdv paragraph, InlineCollection inlines, Brush background, BaselineAlignment baseline)
+        private static ParagraphAdv AddInlines(ParagraphAdv paragraph, List<BlockAdv> target, InlineCollection inlines, Brush background, BaselineAlignment baseline)
         {
             foreach (Inline inline in inlines)
             {
@@ -133,8 +134,11 @@ namespace SELREVEX.DocIO.DLS.Convertors.DocIO.RTF
                 if (run != null && run.Text.Length > 0)
                     paragraph.AddSpan(run.Text, CreateCharacterFormat(run, inlineBackground, inlineBaseline));
                 else if (inline is Span)
-                    AddInlines(paragraph, ((Span)inline).Inlines, inlineBackground, inlineBaseline);
+                    paragraph = AddInlines(paragraph, target, ((Span)inline).Inlines, inlineBackground, inlineBaseline);
+                else if (inline is LineBreak)
+                    paragraph = paragraph.BreakLine(target);
             }
+            return paragraph;
         }
 
         private static CharacterFormat CreateCharacterFormat(Run run, Brush background, BaselineAlignment baseline)

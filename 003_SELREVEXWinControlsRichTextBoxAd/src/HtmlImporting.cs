@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.IO;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Media;
@@ -23,6 +25,37 @@ namespace SELREVEX.DocIO.DLS.Convertors
         private static readonly Regex TokenPattern = new Regex(@"<!--.*?-->|<!\[CDATA\[.*?\]\]>|<![^>]*>|<\?[^>]*>|<(/?)([a-zA-Z][a-zA-Z0-9]*)((?:[^>""']|""[^""]*""|'[^']*')*)>|[^<]+|<", RegexOptions.Singleline);
         private static readonly Regex AttributePattern = new Regex(@"([a-zA-Z_:][-a-zA-Z0-9_:.]*)(?:\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s""'>]+)))?");
         private static readonly Regex RulePattern = new Regex(@"([^{}]+)\{([^}]*)\}");
+        private static readonly Regex CharsetPattern = new Regex(@"<meta[^>]+charset\s*=\s*[""']?([-\w:.]+)", RegexOptions.IgnoreCase);
+
+        static HtmlImporting()
+        {
+            // Pages in windows-1252 and the other code pages that .NET does not hold by itself.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        /// <summary>
+        /// The page's text in the charset its meta tag declares, UTF-8 when it declares none or
+        /// one that is not known; a byte order mark wins over both.
+        /// </summary>
+        internal static string Decode(Stream stream)
+        {
+            MemoryStream buffer = new MemoryStream();
+            stream.CopyTo(buffer);
+            byte[] bytes = buffer.ToArray();
+            Match charset = CharsetPattern.Match(Encoding.ASCII.GetString(bytes, 0, Math.Min(bytes.Length, 4096)));
+            Encoding encoding = Encoding.UTF8;
+            if (charset.Success)
+            {
+                try
+                {
+                    encoding = Encoding.GetEncoding(charset.Groups[1].Value);
+                }
+                catch (ArgumentException)
+                {
+                }
+            }
+            return new StreamReader(new MemoryStream(bytes), encoding, true).ReadToEnd();
+        }
 
         internal static DocumentAdv ConvertToDocumentAdv(string html, HtmlImportExportSettings settings)
         {
@@ -48,6 +81,9 @@ namespace SELREVEX.DocIO.DLS.Convertors
             HtmlNode current = root;
             foreach (Match match in TokenPattern.Matches(html))
             {
+                // Style text is often wrapped in a comment, so that old browsers skip it.
+                if (match.Value.StartsWith("<!--") && current.TagInfo.Name == "style")
+                    new HtmlTextNode(current, new HTMLTagInfo("#text", null)).Text = match.Value.Substring(4, Math.Max(0, match.Value.Length - 7));
                 if (match.Value.StartsWith("<!") || match.Value.StartsWith("<?"))
                     continue;
                 if (!match.Groups[2].Success)
@@ -239,11 +275,17 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 else if (name == "li" || BlockTags.Contains(name))
                 {
                     this.paragraph = null;
-                    ApplyParagraphCss(this.EnsureParagraph(owner, blocks).ParagraphFormat, css);
+                    ParagraphAdv own = this.EnsureParagraph(owner, blocks);
+                    ApplyParagraphCss(own.ParagraphFormat, css);
                     string align = node.TagInfo.GetAttribute("align");
                     if (align != null || name == "center")
                         ApplyParagraphCss(this.paragraph.ParagraphFormat, new Dictionary<string, string> { { "text-align", align ?? "center" } });
+                    int count = blocks.Count;
                     this.AddChildren(node, owner, blocks, format);
+                    // A block whose content went to blocks of their own, as in <div><p> or
+                    // <li><p>, adds no empty paragraph before them.
+                    if (own.Length == 0 && blocks.Count > count)
+                        blocks.Remove(own);
                     this.paragraph = null;
                 }
                 else

@@ -51,7 +51,7 @@ namespace SELREVEX.DocIO.DLS
     }
 
     /// <summary>
-    /// A Word document: its body and list numbering.
+    /// A Word document: its body, list numbering and styles.
     /// </summary>
     public class WordDocument
     {
@@ -101,6 +101,8 @@ namespace SELREVEX.DocIO.DLS
                 this.Body = (Body)part.Document.Body.CloneNode(true);
                 if (part.NumberingDefinitionsPart != null && part.NumberingDefinitionsPart.Numbering != null)
                     this.Numbering = (Numbering)part.NumberingDefinitionsPart.Numbering.CloneNode(true);
+                if (part.StyleDefinitionsPart != null && part.StyleDefinitionsPart.Styles != null)
+                    this.Styles = (Styles)part.StyleDefinitionsPart.Styles.CloneNode(true);
             }
         }
 
@@ -110,6 +112,11 @@ namespace SELREVEX.DocIO.DLS
         /// The list definitions the body's paragraphs refer to, or null.
         /// </summary>
         public Numbering Numbering { get; set; }
+
+        /// <summary>
+        /// The style sheet with the document defaults, or null; read from a file, not written.
+        /// </summary>
+        public Styles Styles { get; set; }
 
         /// <summary>
         /// Writes the document. The .doc format cannot be written and throws NotSupportedException.

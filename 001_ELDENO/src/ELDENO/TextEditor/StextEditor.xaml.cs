@@ -934,7 +934,6 @@ namespace ELDENO.TextEditor
             };
             if (saveFileDialog.ShowDialog().Value)
             {
-                Stream fileStream = saveFileDialog.OpenFile();
                 FileInfo info = new FileInfo(saveFileDialog.FileName);
                 string ext = info.Extension;
                 if (!String.IsNullOrEmpty(ext))
@@ -944,15 +943,17 @@ namespace ELDENO.TextEditor
                     FormatType type = GetFormatType(ext);
                     try
                     {
-                        await richTextBoxAdv.SaveAsync(fileStream, type);
+                        // The document is written to memory first, and the file opened (and
+                        // emptied) only then, so a format that is refused leaves the file whole.
+                        MemoryStream content = new MemoryStream();
+                        await richTextBoxAdv.SaveAsync(content, type);
+                        using (Stream fileStream = saveFileDialog.OpenFile())
+                            content.WriteTo(fileStream);
                     }
                     catch (NotSupportedException exception)
                     {
                         MessageBox.Show(exception.Message, "Save");
                     }
-                    // The stream is disposed only after the asynchronous save has finished
-                    // writing.
-                    fileStream.Dispose();
                 }
             }
         }
