@@ -1,10 +1,12 @@
 // Stand-in for the document-format library's Word document (namespace SELREVEX.DocIO.DLS): it
 // holds a document body and its list numbering as Open XML, hands .docx reading and writing on to
-// the DocumentFormat.OpenXml package, and writes and reads the Word 2003 XML body itself. The
-// binary .doc format is refused.
+// the DocumentFormat.OpenXml package, and writes and reads the Word 2003 XML body itself, under
+// the Word 2003 names of what the converters write and read. The binary .doc format is refused.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -62,6 +64,15 @@ namespace SELREVEX.DocIO.DLS
 
         private const string WordML2003Namespace = "http://schemas.microsoft.com/office/word/2003/wordml";
         private const string OpenXmlNamespace = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+        private const string AuxHintNamespace = "http://schemas.microsoft.com/office/word/2003/auxHint";
+
+        /// <summary>
+        /// Open XML names and their Word 2003 XML names: elements, attributes, and the number
+        /// formats, which Word 2003 gives as numbers.
+        /// </summary>
+        private static readonly string[,] ElementNames = { { "numbering", "lists" }, { "abstractNum", "listDef" }, { "num", "list" }, { "numFmt", "nfc" }, { "numPr", "listPr" }, { "numId", "ilfo" }, { "abstractNumId", "ilst" } };
+        private static readonly string[,] AttributeNames = { { "abstractNumId", "listDefId" }, { "numId", "ilfo" }, { "firstLine", "first-line" }, { "hAnsi", "h-ansi" }, { "lineRule", "line-rule" }, { "hRule", "h-rule" }, { "eastAsia", "fareast" } };
+        private static readonly string[,] NumberFormats = { { "decimal", "0" }, { "upperRoman", "1" }, { "lowerRoman", "2" }, { "upperLetter", "3" }, { "lowerLetter", "4" }, { "ordinal", "5" }, { "cardinalText", "6" }, { "ordinalText", "7" }, { "bullet", "23" }, { "none", "255" } };
 
         /// <summary>
         /// A new, empty document.
@@ -87,10 +98,13 @@ namespace SELREVEX.DocIO.DLS
                 XElement body = xml.Descendants(XName.Get("body", WordML2003Namespace)).FirstOrDefault();
                 if (body == null)
                     throw new InvalidDataException("The file is not a Word 2003 XML document.");
-                this.Body = new Body(ChangeNamespace(body, WordML2003Namespace, OpenXmlNamespace).ToString(SaveOptions.DisableFormatting));
-                XElement numbering = xml.Descendants(XName.Get("numbering", WordML2003Namespace)).FirstOrDefault();
-                if (numbering != null)
-                    this.Numbering = new Numbering(ChangeNamespace(numbering, WordML2003Namespace, OpenXmlNamespace).ToString(SaveOptions.DisableFormatting));
+                this.Body = new Body(Translate(body, false).ToString(SaveOptions.DisableFormatting));
+                XElement lists = xml.Root.Element(XName.Get("lists", WordML2003Namespace));
+                if (lists != null)
+                    this.Numbering = new Numbering(Translate(lists, false).ToString(SaveOptions.DisableFormatting));
+                XElement styles = xml.Root.Element(XName.Get("styles", WordML2003Namespace));
+                if (styles != null)
+                    this.Styles = new Styles(Translate(styles, false).ToString(SaveOptions.DisableFormatting));
                 return;
             }
             using (WordprocessingDocument document = WordprocessingDocument.Open(buffer, false))
@@ -129,8 +143,8 @@ namespace SELREVEX.DocIO.DLS
             {
                 XElement root = new XElement(XName.Get("wordDocument", WordML2003Namespace), new XAttribute(XNamespace.Xmlns + "w", WordML2003Namespace));
                 if (this.Numbering != null)
-                    root.Add(ChangeNamespace(XElement.Parse(this.Numbering.OuterXml), OpenXmlNamespace, WordML2003Namespace));
-                root.Add(ChangeNamespace(XElement.Parse(this.Body.OuterXml), OpenXmlNamespace, WordML2003Namespace));
+                    root.Add(Translate(XElement.Parse(this.Numbering.OuterXml), true));
+                root.Add(Translate(XElement.Parse(this.Body.OuterXml), true));
                 new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XProcessingInstruction("mso-application", "progid=\"Word.Document\""), root).Save(stream);
                 return;
             }
@@ -147,17 +161,65 @@ namespace SELREVEX.DocIO.DLS
         }
 
         /// <summary>
-        /// A copy of the element with every element and attribute of one namespace moved to
-        /// another; namespace declarations are dropped.
+        /// A copy of the element under the other format's names: to Word 2003 XML, or back to Open
+        /// XML. Namespace declarations are dropped. Reading, Word's section and sub-section
+        /// wrappers give their content, and its other layout hints are left out.
         /// </summary>
-        private static XElement ChangeNamespace(XElement element, string from, string to)
+        private static XElement Translate(XElement element, bool toWordML)
         {
-            XElement copy = new XElement(element.Name.NamespaceName == from ? XName.Get(element.Name.LocalName, to) : element.Name);
+            string from = toWordML ? OpenXmlNamespace : WordML2003Namespace;
+            string to = toWordML ? WordML2003Namespace : OpenXmlNamespace;
+            bool isWordElement = element.Name.NamespaceName == from;
+            string name = isWordElement ? Rename(ElementNames, element.Name.LocalName, toWordML) : element.Name.LocalName;
+            string wordMLName = toWordML ? name : element.Name.LocalName;
+            XElement copy = new XElement(isWordElement ? XName.Get(name, to) : element.Name);
             foreach (XAttribute attribute in element.Attributes().Where(attribute => !attribute.IsNamespaceDeclaration))
-                copy.Add(new XAttribute(attribute.Name.NamespaceName == from ? XName.Get(attribute.Name.LocalName, to) : attribute.Name, attribute.Value));
-            foreach (XNode node in element.Nodes())
-                copy.Add(node is XElement ? ChangeNamespace((XElement)node, from, to) : node);
+            {
+                if (attribute.Name.NamespaceName != from)
+                {
+                    copy.Add(new XAttribute(attribute.Name, attribute.Value));
+                    continue;
+                }
+                string attributeName = Rename(AttributeNames, attribute.Name.LocalName, toWordML);
+                if (toWordML && wordMLName == "ind" && (attributeName == "start" || attributeName == "end"))
+                    attributeName = attributeName == "start" ? "left" : "right";
+                string wordMLAttribute = toWordML ? attributeName : attribute.Name.LocalName;
+                string value = attribute.Value;
+                if (isWordElement && wordMLName == "nfc" && wordMLAttribute == "val")
+                    value = Rename(NumberFormats, value, toWordML);
+                else if (wordMLAttribute == "line-rule" || wordMLAttribute == "h-rule" || (isWordElement && wordMLName == "highlight" && wordMLAttribute == "val"))
+                    value = toWordML ? Regex.Replace(value, "([a-z])([A-Z])", "$1-$2").ToLowerInvariant() : Regex.Replace(value, "-([a-z])", match => match.Groups[1].Value.ToUpperInvariant());
+                copy.Add(new XAttribute(XName.Get(attributeName, to), value));
+            }
+            copy.Add(TranslateNodes(element, toWordML));
             return copy;
+        }
+
+        private static IEnumerable<XNode> TranslateNodes(XElement element, bool toWordML)
+        {
+            foreach (XNode node in element.Nodes())
+            {
+                XElement child = node as XElement;
+                if (child == null)
+                    yield return node;
+                else if (child.Name.NamespaceName != AuxHintNamespace)
+                    yield return Translate(child, toWordML);
+                else if (child.Name.LocalName == "sect" || child.Name.LocalName == "sub-section" || child.Name.LocalName == "pBdrGroup")
+                    foreach (XNode content in TranslateNodes(child, toWordML))
+                        yield return content;
+            }
+        }
+
+        /// <summary>
+        /// The other name of a pair, Open XML's first and Word 2003's second; a name without a
+        /// pair stays as it is.
+        /// </summary>
+        private static string Rename(string[,] names, string name, bool toWordML)
+        {
+            for (int i = 0; i < names.GetLength(0); i++)
+                if (names[i, toWordML ? 0 : 1] == name)
+                    return names[i, toWordML ? 1 : 0];
+            return name;
         }
     }
 }
