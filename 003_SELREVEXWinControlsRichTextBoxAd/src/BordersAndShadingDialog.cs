@@ -495,8 +495,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             // Without an owner nothing is applied, but the dialog is still hidden.
             if (RichTextBoxAdv != null)
             {
-                // This stays null when NoBorder and every side are off, and null is then assigned
-                // as the borders.
+                // This stays null when NoBorder and every side are off.
                 Borders borders = null;
                 if (NoBorder || TopBorder || BottomBorder || LeftBorder || RightBorder || HorizontalBorder || VerticalBorder || DiagonalDownBorder || DiagonalUpBorder)
                 {
@@ -556,7 +555,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     if (ApplyTo == 0)
                     {
                         this.RichTextBoxAdv.TableDialog.IsCellBordersAndShadingUpdated = true;
-                        this.RichTextBoxAdv.TableDialog.CellFormat.Borders = borders;
+                        // No side ticked gives an empty set, which removes the cells' own borders.
+                        this.RichTextBoxAdv.TableDialog.CellFormat.Borders = borders ?? new Borders();
                         if(this.RichTextBoxAdv.TableDialog.SelectedCell.CellFormat.Shading != null)
                         {
                             shading.ForegroundColor = this.RichTextBoxAdv.TableDialog.SelectedCell.CellFormat.Shading.ForegroundColor;

@@ -63,7 +63,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 flowDocument.PageWidth = format.PageSize.Width;
                 flowDocument.PageHeight = format.PageSize.Height;
                 flowDocument.ColumnWidth = format.PageSize.Width;
-                flowDocument.PagePadding = format.PageMargin;
+                Thickness margin = format.PageMargin;
+                flowDocument.PagePadding = new Thickness(Math.Max(0, margin.Left), Math.Max(0, margin.Top), Math.Max(0, margin.Right), Math.Max(0, margin.Bottom));
             }
             else
             {
@@ -140,7 +141,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             ParagraphFormat format = paragraph.ParagraphFormat;
             Paragraph wpfParagraph = new Paragraph();
             wpfParagraph.Tag = paragraph;
-            wpfParagraph.Margin = new Thickness(Math.Max(0, format.LeftIndent), format.BeforeSpacing, Math.Max(0, format.RightIndent), format.AfterSpacing);
+            wpfParagraph.Margin = new Thickness(Math.Max(0, format.LeftIndent), Math.Max(0, format.BeforeSpacing), Math.Max(0, format.RightIndent), Math.Max(0, format.AfterSpacing));
             wpfParagraph.TextIndent = format.FirstLineIndent;
             wpfParagraph.TextAlignment = format.TextAlignment;
             wpfParagraph.FlowDirection = format.Bidi ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
@@ -148,7 +149,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             switch (format.LineSpacingType)
             {
                 case LineSpacingType.Multiple:
-                    if (format.LineSpacing != 1)
+                    // A multiple of 0 or less is drawn as single spacing.
+                    if (format.LineSpacing != 1 && format.LineSpacing > 0)
                     {
                         wpfParagraph.LineHeight = format.LineSpacing * largest * PointToPixel * 1.2;
                         wpfParagraph.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
@@ -228,8 +230,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// A cell draws its own borders where set, else the table's outer or inner ones; inner
-        /// lines are shared by two cells, so each draws half.
+        /// A cell draws its own borders where set, at their width, else the table's outer or inner
+        /// ones; the table's inner lines are shared by two cells, so each draws half.
         /// </summary>
         private static WpfTableCell CreateCell(TableCellAdv cell, bool firstRow, bool lastRow, bool firstColumn, bool lastColumn)
         {
@@ -241,7 +243,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             Border right = format.Borders.Right ?? (lastColumn ? tableBorders.Right : tableBorders.Vertical);
             Border top = format.Borders.Top ?? (firstRow ? tableBorders.Top : tableBorders.Horizontal);
             Border bottom = format.Borders.Bottom ?? (lastRow ? tableBorders.Bottom : tableBorders.Horizontal);
-            wpfCell.BorderThickness = new Thickness(Width(left) / (firstColumn ? 1 : 2), Width(top) / (firstRow ? 1 : 2), Width(right) / (lastColumn ? 1 : 2), Width(bottom) / (lastRow ? 1 : 2));
+            wpfCell.BorderThickness = new Thickness(Width(left) / (firstColumn || format.Borders.Left != null ? 1 : 2), Width(top) / (firstRow || format.Borders.Top != null ? 1 : 2), Width(right) / (lastColumn || format.Borders.Right != null ? 1 : 2), Width(bottom) / (lastRow || format.Borders.Bottom != null ? 1 : 2));
             Border colored = new[] { top, left, bottom, right }.FirstOrDefault(border => Width(border) > 0);
             wpfCell.BorderBrush = new SolidColorBrush(colored != null ? colored.Color : Colors.Black);
             if (format.Shading.BackgroundColor.A > 0)

@@ -116,6 +116,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 ListLevelAdv level = new ListLevelAdv();
                 level.ListLevelPattern = definition.Item1;
                 level.NumberFormat = definition.Item2;
+                // Set as the readers set it, so an opened list compares equal.
+                level.StartAt = 1;
                 level.LeftIndent = 48 * (n + 1);
                 abstractList.Levels.Add(level);
             }

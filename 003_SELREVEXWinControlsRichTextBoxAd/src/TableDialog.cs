@@ -109,8 +109,12 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             get { return tablePreferredWidthType; }
             set
             {
+                // As the cell's: switching from or to Auto keeps the number as it is.
+                bool wasSkipping = skipUpdating;
+                skipUpdating = wasSkipping || tablePreferredWidthType == WidthType.Auto || value == WidthType.Auto;
                 tablePreferredWidthType = value;
                 NotifyPropertyChanged("TablePreferredWidthType");
+                skipUpdating = wasSkipping;
             }
         }
 
@@ -801,6 +805,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                         this.TableAlignment = TableAlignment.Right;
                     else if (tableFormat.TableAlignment == TableAlignment.Right)
                         this.TableAlignment = TableAlignment.Left;
+                    else
+                        this.TableAlignment = tableFormat.TableAlignment;
                 }
                 else
                     this.TableAlignment = tableFormat.TableAlignment;
