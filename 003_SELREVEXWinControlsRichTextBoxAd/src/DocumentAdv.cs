@@ -200,12 +200,17 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
         /// <summary>
         /// A line break read from a file: the text after it goes on in a new paragraph of this
-        /// one's format, added to the blocks after this one, as an HTML &lt;br&gt; does.
+        /// one's format, added to the blocks after this one, as an HTML &lt;br&gt; does. The two
+        /// read as lines of one paragraph: no space between them, and the next line has no
+        /// first-line indent and no bullet or number of its own.
         /// </summary>
         internal ParagraphAdv BreakLine(List<BlockAdv> blocks)
         {
             ParagraphAdv next = new ParagraphAdv(this.Owner);
             next.ParagraphFormat.CopyLocalValues(this.ParagraphFormat);
+            this.ParagraphFormat.AfterSpacing = 0;
+            next.ParagraphFormat.BeforeSpacing = 0;
+            next.ParagraphFormat.FirstLineIndent = 0;
             blocks.Insert(blocks.IndexOf(this) + 1, next);
             return next;
         }
@@ -369,6 +374,61 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     return this.TableFormat.PreferredWidth;
                 return this.ContainerWidth;
             }
+        }
+
+        /// <summary>
+        /// The grid column each row's cells start at: a cell takes ColumnSpan columns, and a cell
+        /// spanning rows holds its columns in the rows below, where no cell stands for it.
+        /// </summary>
+        internal List<int[]> GetGridColumns()
+        {
+            List<int[]> grid = new List<int[]>();
+            List<int> rowsLeft = new List<int>();
+            foreach (TableRowAdv row in this.Rows)
+            {
+                int[] columns = new int[row.Cells.Count];
+                int column = 0;
+                for (int c = 0; c < row.Cells.Count; c++)
+                {
+                    while (column < rowsLeft.Count && rowsLeft[column] > 0)
+                        column++;
+                    columns[c] = column;
+                    for (int i = 0; i < Math.Max(1, row.Cells[c].CellFormat.ColumnSpan); i++, column++)
+                    {
+                        if (column == rowsLeft.Count)
+                            rowsLeft.Add(0);
+                        rowsLeft[column] = Math.Max(1, row.Cells[c].CellFormat.RowSpan);
+                    }
+                }
+                grid.Add(columns);
+                for (int i = 0; i < rowsLeft.Count; i++)
+                    rowsLeft[i] = Math.Max(0, rowsLeft[i] - 1);
+            }
+            return grid;
+        }
+
+        /// <summary>
+        /// The width of each grid column: a cell of one column gives its width, else a spanning
+        /// cell gives an equal share of its width.
+        /// </summary>
+        internal double[] GetGridWidths(List<int[]> grid)
+        {
+            int count = 0;
+            for (int r = 0; r < grid.Count; r++)
+                for (int c = 0; c < grid[r].Length; c++)
+                    count = Math.Max(count, grid[r][c] + Math.Max(1, this.Rows[r].Cells[c].CellFormat.ColumnSpan));
+            double[] widths = new double[count];
+            foreach (bool single in new[] { true, false })
+                for (int r = 0; r < grid.Count; r++)
+                    for (int c = 0; c < grid[r].Length; c++)
+                    {
+                        TableCellAdv cell = this.Rows[r].Cells[c];
+                        int span = Math.Max(1, cell.CellFormat.ColumnSpan);
+                        for (int i = grid[r][c]; i < grid[r][c] + span; i++)
+                            if (widths[i] == 0 && (span == 1) == single)
+                                widths[i] = cell.Width / span;
+                    }
+            return widths;
         }
     }
 

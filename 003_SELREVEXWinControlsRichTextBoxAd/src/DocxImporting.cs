@@ -93,7 +93,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
             SectionAdv section = documentAdv.Sections[0];
             section.Blocks.Clear();
             Dictionary<int, ListAdv> lists = ReadNumbering(document.Numbering, documentAdv);
-            AddBlocks(document.Body.ChildElements, section, section.Blocks, lists, document.Styles);
+            AddBlocks(document.Body.ChildElements, section, section.Blocks, lists, document.Styles, new List<Style>());
             if (section.Blocks.Count == 0)
                 section.Blocks.Add(new ParagraphAdv(section));
             SectionProperties sectionProperties = document.Body.Elements<SectionProperties>().FirstOrDefault();
@@ -167,16 +167,20 @@ namespace SELREVEX.DocIO.DLS.Convertors
             }
         }
 
-        private static void AddBlocks(IEnumerable<OpenXmlElement> elements, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles)
+        /// <summary>
+        /// Adds the paragraphs and tables; tableStyles is the style chain of the table that holds
+        /// them, empty outside tables.
+        /// </summary>
+        private static void AddBlocks(IEnumerable<OpenXmlElement> elements, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles, List<Style> tableStyles)
         {
             foreach (OpenXmlElement element in elements)
             {
                 if (element is WP.Paragraph)
-                    AddParagraph((WP.Paragraph)element, owner, blocks, lists, styles);
+                    AddParagraph((WP.Paragraph)element, owner, blocks, lists, styles, tableStyles);
                 else if (element is WP.Table)
                     blocks.Add(CreateTable((WP.Table)element, owner, lists, styles));
                 else if (element is SdtBlock)
-                    AddBlocks(element.Descendants<SdtContentBlock>().SelectMany(content => content.ChildElements), owner, blocks, lists, styles);
+                    AddBlocks(element.Descendants<SdtContentBlock>().SelectMany(content => content.ChildElements), owner, blocks, lists, styles, tableStyles);
             }
         }
 
@@ -201,19 +205,22 @@ namespace SELREVEX.DocIO.DLS.Convertors
 
         /// <summary>
         /// Adds the paragraph; a line break in it goes on in a new paragraph of the same format.
-        /// Its format is read from the document defaults, then its style and the styles that one
-        /// is based on, then its own properties, each setting only what it holds.
+        /// Its format is read from the document defaults, then the table's styles, then its style
+        /// and the styles that one is based on, then its own properties, each setting only what
+        /// it holds. Its own numId 0 removes the list that a style gives.
         /// </summary>
-        private static void AddParagraph(WP.Paragraph element, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles)
+        private static void AddParagraph(WP.Paragraph element, object owner, List<BlockAdv> blocks, Dictionary<int, ListAdv> lists, Styles styles, List<Style> tableStyles)
         {
             ParagraphAdv paragraph = new ParagraphAdv(owner);
             blocks.Add(paragraph);
             ParagraphProperties ownProperties = element.ParagraphProperties;
-            List<Style> chain = GetStyleChain(styles, ownProperties != null && ownProperties.ParagraphStyleId != null ? ownProperties.ParagraphStyleId.Val : null, StyleValues.Paragraph);
+            NumberingProperties ownNumbering = ownProperties != null ? ownProperties.NumberingProperties : null;
+            Dictionary<int, ListAdv> styleLists = ownNumbering != null && ownNumbering.NumberingId != null && ownNumbering.NumberingId.Val != null && ownNumbering.NumberingId.Val.Value == 0 ? new Dictionary<int, ListAdv>() : lists;
+            List<Style> chain = tableStyles.Concat(GetStyleChain(styles, ownProperties != null && ownProperties.ParagraphStyleId != null ? ownProperties.ParagraphStyleId.Val : null, StyleValues.Paragraph)).ToList();
             DocDefaults defaults = styles != null ? styles.DocDefaults : null;
-            ReadParagraphProperties(paragraph.ParagraphFormat, defaults != null && defaults.ParagraphPropertiesDefault != null ? defaults.ParagraphPropertiesDefault.ParagraphPropertiesBaseStyle : null, lists);
+            ReadParagraphProperties(paragraph.ParagraphFormat, defaults != null && defaults.ParagraphPropertiesDefault != null ? defaults.ParagraphPropertiesDefault.ParagraphPropertiesBaseStyle : null, styleLists);
             foreach (Style style in chain)
-                ReadParagraphProperties(paragraph.ParagraphFormat, style.StyleParagraphProperties, lists);
+                ReadParagraphProperties(paragraph.ParagraphFormat, style.StyleParagraphProperties, styleLists);
             ReadParagraphProperties(paragraph.ParagraphFormat, ownProperties, lists);
             foreach (WP.Run run in element.Descendants<WP.Run>())
             {
@@ -349,52 +356,21 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 format.Bidi = IsOn(properties.GetFirstChild<RightToLeftText>());
         }
 
+        /// <summary>
+        /// Reads a table: its style and the styles that one is based on give their properties
+        /// first, its own properties then set what they hold. Merged cells become one cell with
+        /// ColumnSpan (gridSpan, or cells merged across) and RowSpan (cells merged down), and the
+        /// cells they cover are left out.
+        /// </summary>
         private static TableAdv CreateTable(WP.Table element, object owner, Dictionary<int, ListAdv> lists, Styles styles)
         {
             TableAdv table = new TableAdv(owner);
-            TableFormat format = table.TableFormat;
             TableProperties properties = element.GetFirstChild<TableProperties>();
-            if (properties != null)
-            {
-                WidthType widthType;
-                double width;
-                if (properties.TableWidth != null && properties.TableWidth.Type != null && properties.TableWidth.Width != null && WordValues.ReadWidth(properties.TableWidth.Width.Value, properties.TableWidth.Type.Value, out widthType, out width))
-                {
-                    format.PreferredWidthType = widthType;
-                    format.PreferredWidth = width;
-                }
-                if (properties.TableJustification != null && properties.TableJustification.Val != null)
-                {
-                    TableRowAlignmentValues alignment = properties.TableJustification.Val.Value;
-                    format.TableAlignment = alignment == TableRowAlignmentValues.Center ? TableAlignment.Center : alignment == TableRowAlignmentValues.Right ? TableAlignment.Right : TableAlignment.Left;
-                }
-                if (properties.TableIndentation != null && properties.TableIndentation.Width != null)
-                    format.LeftIndent = properties.TableIndentation.Width.Value / 15d;
-                if (properties.BiDiVisual != null)
-                    format.Bidi = true;
-                if (properties.TableCellSpacing != null && properties.TableCellSpacing.Width != null)
-                    format.CellSpacing = WordValues.Pixels(properties.TableCellSpacing.Width.Value);
-                TableCellMarginDefault margins = properties.TableCellMarginDefault;
-                if (margins != null)
-                {
-                    if (margins.TableCellLeftMargin != null && margins.TableCellLeftMargin.Width != null)
-                        format.LeftMargin = margins.TableCellLeftMargin.Width.Value / 15d;
-                    if (margins.TableCellRightMargin != null && margins.TableCellRightMargin.Width != null)
-                        format.RightMargin = margins.TableCellRightMargin.Width.Value / 15d;
-                    if (margins.TopMargin != null && margins.TopMargin.Width != null)
-                        format.TopMargin = WordValues.Pixels(margins.TopMargin.Width.Value);
-                    if (margins.BottomMargin != null && margins.BottomMargin.Width != null)
-                        format.BottomMargin = WordValues.Pixels(margins.BottomMargin.Width.Value);
-                }
-                if (properties.TableBorders != null)
-                {
-                    TableBorders borders = properties.TableBorders;
-                    ReadOuterBorders(format.Borders, borders.TopBorder, borders.BottomBorder, (BorderType)borders.LeftBorder ?? borders.StartBorder, (BorderType)borders.RightBorder ?? borders.EndBorder);
-                    ReadBorder(format.Borders, Borders.HorizontalProperty, borders.InsideHorizontalBorder);
-                    ReadBorder(format.Borders, Borders.VerticalProperty, borders.InsideVerticalBorder);
-                }
-                ReadShading(format.Shading, properties.Shading);
-            }
+            List<Style> tableStyles = GetStyleChain(styles, properties != null && properties.TableStyle != null ? properties.TableStyle.Val : null, StyleValues.Table);
+            foreach (Style style in tableStyles)
+                ReadTableProperties(table.TableFormat, style.StyleTableProperties);
+            ReadTableProperties(table.TableFormat, properties);
+            Dictionary<int, TableCellAdv> mergedDown = new Dictionary<int, TableCellAdv>();
             foreach (WP.TableRow rowElement in element.Elements<WP.TableRow>())
             {
                 TableRowAdv row = new TableRowAdv(table);
@@ -412,11 +388,34 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     if (rowProperties.GetFirstChild<CantSplit>() != null)
                         row.RowFormat.AllowBreakAcrossPages = false;
                 }
+                int column = 0;
+                TableCellAdv above;
                 foreach (WP.TableCell cellElement in rowElement.Elements<WP.TableCell>())
                 {
+                    TableCellProperties cellProperties = cellElement.TableCellProperties;
+                    int span = cellProperties != null && cellProperties.GridSpan != null && cellProperties.GridSpan.Val != null ? Math.Max(1, cellProperties.GridSpan.Val.Value) : 1;
+                    VerticalMerge down = cellProperties != null ? cellProperties.VerticalMerge : null;
+                    HorizontalMerge across = cellProperties != null ? cellProperties.HorizontalMerge : null;
+                    column += span;
+                    if (down != null && (down.Val == null || down.Val.Value == MergedCellValues.Continue) && mergedDown.TryGetValue(column - span, out above))
+                    {
+                        above.CellFormat.RowSpan++;
+                        continue;
+                    }
+                    if (across != null && (across.Val == null || across.Val.Value == MergedCellValues.Continue) && row.Cells.Count > 0)
+                    {
+                        row.Cells[row.Cells.Count - 1].CellFormat.ColumnSpan += span;
+                        continue;
+                    }
                     TableCellAdv cell = new TableCellAdv(row);
-                    ReadCellProperties(cell.CellFormat, cellElement.TableCellProperties);
-                    AddBlocks(cellElement.ChildElements, cell, cell.Blocks, lists, styles);
+                    ReadCellProperties(cell.CellFormat, cellProperties);
+                    if (span > 1)
+                        cell.CellFormat.ColumnSpan = span;
+                    if (down != null && down.Val != null && down.Val.Value == MergedCellValues.Restart)
+                        mergedDown[column - span] = cell;
+                    else
+                        mergedDown.Remove(column - span);
+                    AddBlocks(cellElement.ChildElements, cell, cell.Blocks, lists, styles, tableStyles);
                     if (cell.Blocks.Count == 0)
                         cell.Blocks.Add(new ParagraphAdv(cell));
                     row.Cells.Add(cell);
@@ -425,6 +424,57 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     table.Rows.Add(row);
             }
             return table;
+        }
+
+        /// <summary>
+        /// Sets the table values that table properties, a table style's or the table's own, hold.
+        /// </summary>
+        private static void ReadTableProperties(TableFormat format, OpenXmlElement properties)
+        {
+            if (properties == null)
+                return;
+            WidthType widthType;
+            double width;
+            TableWidth tableWidth = properties.GetFirstChild<TableWidth>();
+            if (tableWidth != null && tableWidth.Type != null && tableWidth.Width != null && WordValues.ReadWidth(tableWidth.Width.Value, tableWidth.Type.Value, out widthType, out width))
+            {
+                format.PreferredWidthType = widthType;
+                format.PreferredWidth = width;
+            }
+            TableJustification justification = properties.GetFirstChild<TableJustification>();
+            if (justification != null && justification.Val != null)
+            {
+                TableRowAlignmentValues alignment = justification.Val.Value;
+                format.TableAlignment = alignment == TableRowAlignmentValues.Center ? TableAlignment.Center : alignment == TableRowAlignmentValues.Right ? TableAlignment.Right : TableAlignment.Left;
+            }
+            TableIndentation indentation = properties.GetFirstChild<TableIndentation>();
+            if (indentation != null && indentation.Width != null)
+                format.LeftIndent = indentation.Width.Value / 15d;
+            if (properties.GetFirstChild<BiDiVisual>() != null)
+                format.Bidi = true;
+            TableCellSpacing spacing = properties.GetFirstChild<TableCellSpacing>();
+            if (spacing != null && spacing.Width != null)
+                format.CellSpacing = WordValues.Pixels(spacing.Width.Value);
+            TableCellMarginDefault margins = properties.GetFirstChild<TableCellMarginDefault>();
+            if (margins != null)
+            {
+                if (margins.TableCellLeftMargin != null && margins.TableCellLeftMargin.Width != null)
+                    format.LeftMargin = margins.TableCellLeftMargin.Width.Value / 15d;
+                if (margins.TableCellRightMargin != null && margins.TableCellRightMargin.Width != null)
+                    format.RightMargin = margins.TableCellRightMargin.Width.Value / 15d;
+                if (margins.TopMargin != null && margins.TopMargin.Width != null)
+                    format.TopMargin = WordValues.Pixels(margins.TopMargin.Width.Value);
+                if (margins.BottomMargin != null && margins.BottomMargin.Width != null)
+                    format.BottomMargin = WordValues.Pixels(margins.BottomMargin.Width.Value);
+            }
+            TableBorders borders = properties.GetFirstChild<TableBorders>();
+            if (borders != null)
+            {
+                ReadOuterBorders(format.Borders, borders.TopBorder, borders.BottomBorder, (BorderType)borders.LeftBorder ?? borders.StartBorder, (BorderType)borders.RightBorder ?? borders.EndBorder);
+                ReadBorder(format.Borders, Borders.HorizontalProperty, borders.InsideHorizontalBorder);
+                ReadBorder(format.Borders, Borders.VerticalProperty, borders.InsideVerticalBorder);
+            }
+            ReadShading(format.Shading, properties.GetFirstChild<WP.Shading>());
         }
 
         private static void ReadCellProperties(CellFormat format, TableCellProperties properties)
@@ -639,12 +689,13 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 new TableCellRightMargin() { Type = TableWidthValues.Dxa, Width = (short)Math.Round(format.RightMargin * 15) }));
             WP.Table element = new WP.Table(properties);
             TableGrid grid = new TableGrid();
-            if (table.Rows.Count > 0)
-                foreach (TableCellAdv cell in table.Rows[0].Cells)
-                    grid.Append(new GridColumn() { Width = WordValues.Twips(cell.Width) });
+            List<int[]> columns = table.GetGridColumns();
+            foreach (double width in table.GetGridWidths(columns))
+                grid.Append(new GridColumn() { Width = WordValues.Twips(width) });
             element.Append(grid);
-            foreach (TableRowAdv row in table.Rows)
+            for (int r = 0; r < table.Rows.Count; r++)
             {
+                TableRowAdv row = table.Rows[r];
                 WP.TableRow rowElement = new WP.TableRow();
                 TableRowProperties rowProperties = new TableRowProperties();
                 if (row.RowFormat.HeightType != HeightType.Auto && row.RowFormat.Height > 0)
@@ -655,8 +706,17 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     rowProperties.Append(new CantSplit());
                 if (rowProperties.HasChildren)
                     rowElement.Append(rowProperties);
-                foreach (TableCellAdv cell in row.Cells)
-                    rowElement.Append(CreateCell(cell, numberIds));
+                // Word writes a cell that spans rows again in each row below, as a cell that
+                // continues the merge; they stand in grid order among the row's own cells.
+                List<Tuple<int, TableCellAdv, bool>> cells = new List<Tuple<int, TableCellAdv, bool>>();
+                for (int c = 0; c < row.Cells.Count; c++)
+                    cells.Add(Tuple.Create(columns[r][c], row.Cells[c], false));
+                for (int above = 0; above < r; above++)
+                    for (int c = 0; c < table.Rows[above].Cells.Count; c++)
+                        if (above + table.Rows[above].Cells[c].CellFormat.RowSpan > r)
+                            cells.Add(Tuple.Create(columns[above][c], table.Rows[above].Cells[c], true));
+                foreach (Tuple<int, TableCellAdv, bool> cell in cells.OrderBy(item => item.Item1))
+                    rowElement.Append(cell.Item3 ? CreateMergedCell(cell.Item2) : CreateCell(cell.Item2, numberIds));
                 element.Append(rowElement);
             }
             return element;
@@ -670,6 +730,10 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 properties.Append(new TableCellWidth() { Type = TableWidthUnitValues.Pct, Width = ((int)Math.Round(format.PreferredWidth * 50)).ToString(CultureInfo.InvariantCulture) });
             else
                 properties.Append(new TableCellWidth() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(cell.Width) });
+            if (format.ColumnSpan > 1)
+                properties.Append(new GridSpan() { Val = format.ColumnSpan });
+            if (format.RowSpan > 1)
+                properties.Append(new VerticalMerge() { Val = MergedCellValues.Restart });
             TableCellBorders borders = new TableCellBorders();
             if (format.Borders.Top != null)
                 borders.Append(CreateBorder<TopBorder>(format.Borders.Top));
@@ -695,6 +759,18 @@ namespace SELREVEX.DocIO.DLS.Convertors
             if (!(element.LastChild is WP.Paragraph))
                 element.Append(new WP.Paragraph());
             return element;
+        }
+
+        /// <summary>
+        /// The cell that continues a merged cell in a row below it.
+        /// </summary>
+        private static WP.TableCell CreateMergedCell(TableCellAdv cell)
+        {
+            TableCellProperties properties = new TableCellProperties(new TableCellWidth() { Type = TableWidthUnitValues.Dxa, Width = WordValues.Twips(cell.Width) });
+            if (cell.CellFormat.ColumnSpan > 1)
+                properties.Append(new GridSpan() { Val = cell.CellFormat.ColumnSpan });
+            properties.Append(new VerticalMerge());
+            return new WP.TableCell(properties, new WP.Paragraph());
         }
 
         private static T CreateBorder<T>(Border border) where T : BorderType, new()

@@ -75,11 +75,16 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             return flowDocument;
         }
 
+        /// <summary>
+        /// Adds the blocks. A list's numbering goes on where other paragraphs interrupt it, and a
+        /// level's numbering starts again after an item of a higher level.
+        /// </summary>
         private static void AddBlocks(BlockCollection target, IEnumerable<BlockAdv> blocks)
         {
             List wpfList = null;
             ListAdv currentList = null;
             int currentLevel = -1;
+            Dictionary<ListAdv, int[]> numbers = new Dictionary<ListAdv, int[]>();
             foreach (BlockAdv block in blocks)
             {
                 ParagraphAdv paragraph = block as ParagraphAdv;
@@ -97,13 +102,20 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     target.Add(wpfParagraph);
                     continue;
                 }
+                int[] counts;
+                if (!numbers.TryGetValue(listFormat.List, out counts))
+                    numbers[listFormat.List] = counts = new int[9];
+                int level = Math.Max(0, Math.Min(8, listFormat.ListLevelNumber));
                 if (listFormat.List != currentList || listFormat.ListLevelNumber != currentLevel)
                 {
                     currentList = listFormat.List;
                     currentLevel = listFormat.ListLevelNumber;
                     wpfList = CreateList(currentList.GetListLevel(currentLevel), paragraph.ParagraphFormat);
+                    wpfList.StartIndex += counts[level];
                     target.Add(wpfList);
                 }
+                counts[level]++;
+                Array.Clear(counts, level + 1, counts.Length - level - 1);
                 wpfParagraph.Margin = new Thickness(0, wpfParagraph.Margin.Top, wpfParagraph.Margin.Right, wpfParagraph.Margin.Bottom);
                 wpfParagraph.TextIndent = 0;
                 wpfList.ListItems.Add(new ListItem(wpfParagraph));
@@ -210,19 +222,23 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             wpfTable.Margin = new Thickness(Math.Max(0, left), 0, 0, 0);
             if (format.Shading.BackgroundColor.A > 0)
                 wpfTable.Background = new SolidColorBrush(format.Shading.BackgroundColor);
-            if (table.Rows.Count > 0)
-            {
-                int columns = table.Rows.Max(row => row.Cells.Count);
-                foreach (TableCellAdv cell in table.Rows.First(row => row.Cells.Count == columns).Cells)
-                    wpfTable.Columns.Add(new TableColumn() { Width = new GridLength(Math.Max(0, cell.Width)) });
-            }
+            List<int[]> columns = table.GetGridColumns();
+            double[] widths = table.GetGridWidths(columns);
+            foreach (double width in widths)
+                wpfTable.Columns.Add(new TableColumn() { Width = new GridLength(Math.Max(0, width)) });
             TableRowGroup group = new TableRowGroup();
             for (int r = 0; r < table.Rows.Count; r++)
             {
                 WpfTableRow wpfRow = new WpfTableRow();
                 TableRowAdv row = table.Rows[r];
                 for (int c = 0; c < row.Cells.Count; c++)
-                    wpfRow.Cells.Add(CreateCell(row.Cells[c], r == 0, r == table.Rows.Count - 1, c == 0, c == row.Cells.Count - 1));
+                {
+                    CellFormat cellFormat = row.Cells[c].CellFormat;
+                    WpfTableCell wpfCell = CreateCell(row.Cells[c], r == 0, r + cellFormat.RowSpan >= table.Rows.Count, columns[r][c] == 0, columns[r][c] + cellFormat.ColumnSpan >= widths.Length);
+                    wpfCell.ColumnSpan = Math.Max(1, cellFormat.ColumnSpan);
+                    wpfCell.RowSpan = Math.Max(1, Math.Min(cellFormat.RowSpan, table.Rows.Count - r));
+                    wpfRow.Cells.Add(wpfCell);
+                }
                 group.Rows.Add(wpfRow);
             }
             wpfTable.RowGroups.Add(group);

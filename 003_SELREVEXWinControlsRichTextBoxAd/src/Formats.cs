@@ -263,6 +263,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal double RightMargin { get { return this.MarginOf(RightMarginProperty, TableFormat.RightMarginProperty); } set { this.SetValue(RightMarginProperty, value); } }
         internal double TopMargin { get { return this.MarginOf(TopMarginProperty, TableFormat.TopMarginProperty); } set { this.SetValue(TopMarginProperty, value); } }
         internal double BottomMargin { get { return this.MarginOf(BottomMarginProperty, TableFormat.BottomMarginProperty); } set { this.SetValue(BottomMarginProperty, value); } }
+        internal int ColumnSpan { get { return (int)this.GetValue(ColumnSpanProperty); } set { this.SetValue(ColumnSpanProperty, value); } }
+        internal int RowSpan { get { return (int)this.GetValue(RowSpanProperty); } set { this.SetValue(RowSpanProperty, value); } }
         internal CellVerticalAlignment VerticalAlignment { get { return (CellVerticalAlignment)this.GetValue(VerticalAlignmentProperty); } set { this.SetValue(VerticalAlignmentProperty, value); } }
         internal WidthType PreferredWidthType { get { return (WidthType)this.GetValue(PreferredWidthTypeProperty); } set { this.SetValue(PreferredWidthTypeProperty, value); } }
         internal double PreferredWidth { get { return (double)this.GetValue(PreferredWidthProperty); } set { this.SetValue(PreferredWidthProperty, value); } }

@@ -259,9 +259,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 ApplyCharacterCss(format, css, node.TagInfo);
                 if (name == "br")
                 {
-                    ParagraphAdv previous = this.EnsureParagraph(owner, blocks);
-                    this.paragraph = null;
-                    this.EnsureParagraph(owner, blocks).ParagraphFormat.CopyLocalValues(previous.ParagraphFormat);
+                    this.paragraph = this.EnsureParagraph(owner, blocks).BreakLine(blocks);
                 }
                 else if (name == "table")
                 {

@@ -65,14 +65,16 @@ namespace SELREVEX.DocIO.DLS
         private const string WordML2003Namespace = "http://schemas.microsoft.com/office/word/2003/wordml";
         private const string OpenXmlNamespace = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
         private const string AuxHintNamespace = "http://schemas.microsoft.com/office/word/2003/auxHint";
+        private const string AnnotationNamespace = "http://schemas.microsoft.com/aml/2001/core";
+        private const string SmartTagNamespace = "urn:schemas-microsoft-com:office:smarttags";
 
         /// <summary>
         /// Open XML names and their Word 2003 XML names: elements, attributes, and the number
         /// formats, which Word 2003 gives as numbers.
         /// </summary>
-        private static readonly string[,] ElementNames = { { "numbering", "lists" }, { "abstractNum", "listDef" }, { "num", "list" }, { "numFmt", "nfc" }, { "numPr", "listPr" }, { "numId", "ilfo" }, { "abstractNumId", "ilst" } };
+        private static readonly string[,] ElementNames = { { "numbering", "lists" }, { "abstractNum", "listDef" }, { "num", "list" }, { "numFmt", "nfc" }, { "numPr", "listPr" }, { "numId", "ilfo" }, { "abstractNumId", "ilst" }, { "vMerge", "vmerge" }, { "hMerge", "hmerge" } };
         private static readonly string[,] AttributeNames = { { "abstractNumId", "listDefId" }, { "numId", "ilfo" }, { "firstLine", "first-line" }, { "hAnsi", "h-ansi" }, { "lineRule", "line-rule" }, { "hRule", "h-rule" }, { "eastAsia", "fareast" } };
-        private static readonly string[,] NumberFormats = { { "decimal", "0" }, { "upperRoman", "1" }, { "lowerRoman", "2" }, { "upperLetter", "3" }, { "lowerLetter", "4" }, { "ordinal", "5" }, { "cardinalText", "6" }, { "ordinalText", "7" }, { "bullet", "23" }, { "none", "255" } };
+        private static readonly string[,] NumberFormats = { { "decimal", "0" }, { "upperRoman", "1" }, { "lowerRoman", "2" }, { "upperLetter", "3" }, { "lowerLetter", "4" }, { "ordinal", "5" }, { "cardinalText", "6" }, { "ordinalText", "7" }, { "decimalZero", "22" }, { "bullet", "23" }, { "none", "255" } };
 
         /// <summary>
         /// A new, empty document.
@@ -105,9 +107,27 @@ namespace SELREVEX.DocIO.DLS
                 XElement styles = xml.Root.Element(XName.Get("styles", WordML2003Namespace));
                 if (styles != null)
                     this.Styles = new Styles(Translate(styles, false).ToString(SaveOptions.DisableFormatting));
+                // The fonts of text without its own are the document's default run fonts.
+                XElement fonts = xml.Root.Element(XName.Get("fonts", WordML2003Namespace));
+                XElement defaultFonts = fonts != null ? fonts.Element(XName.Get("defaultFonts", WordML2003Namespace)) : null;
+                if (defaultFonts != null)
+                {
+                    RunFonts runFonts = new RunFonts()
+                    {
+                        Ascii = (string)defaultFonts.Attribute(XName.Get("ascii", WordML2003Namespace)),
+                        HighAnsi = (string)defaultFonts.Attribute(XName.Get("h-ansi", WordML2003Namespace)),
+                        EastAsia = (string)defaultFonts.Attribute(XName.Get("fareast", WordML2003Namespace)),
+                        ComplexScript = (string)defaultFonts.Attribute(XName.Get("cs", WordML2003Namespace)),
+                    };
+                    this.Styles = this.Styles ?? new Styles();
+                    this.Styles.PrependChild(new DocDefaults(new RunPropertiesDefault(new RunPropertiesBaseStyle(runFonts))));
+                }
                 return;
             }
-            using (WordprocessingDocument document = WordprocessingDocument.Open(buffer, false))
+            // Markup compatibility is processed as Word 2007 reads it, so content that Word writes
+            // twice (a choice and its fallback, as text boxes are) is read once.
+            OpenSettings settings = new OpenSettings() { MarkupCompatibilityProcessSettings = new MarkupCompatibilityProcessSettings(MarkupCompatibilityProcessMode.ProcessAllParts, DocumentFormat.OpenXml.FileFormatVersions.Office2007) };
+            using (WordprocessingDocument document = WordprocessingDocument.Open(buffer, false, settings))
             {
                 MainDocumentPart part = document.MainDocumentPart;
                 if (part == null || part.Document == null || part.Document.Body == null)
@@ -117,10 +137,30 @@ namespace SELREVEX.DocIO.DLS
                     this.Numbering = (Numbering)part.NumberingDefinitionsPart.Numbering.CloneNode(true);
                 if (part.StyleDefinitionsPart != null && part.StyleDefinitionsPart.Styles != null)
                     this.Styles = (Styles)part.StyleDefinitionsPart.Styles.CloneNode(true);
+                // Theme fonts (minorHAnsi, majorHAnsi) are named by the theme part: they are
+                // resolved to the font they stand for.
+                DocumentFormat.OpenXml.Drawing.FontScheme scheme = part.ThemePart != null && part.ThemePart.Theme != null && part.ThemePart.Theme.ThemeElements != null ? part.ThemePart.Theme.ThemeElements.FontScheme : null;
+                if (scheme != null)
+                {
+                    foreach (RunFonts fonts in this.Body.Descendants<RunFonts>().Concat(this.Styles != null ? this.Styles.Descendants<RunFonts>() : Enumerable.Empty<RunFonts>()))
+                    {
+                        if (fonts.AsciiTheme != null)
+                            fonts.Ascii = ThemeFont(scheme, fonts.AsciiTheme.Value);
+                        if (fonts.HighAnsiTheme != null)
+                            fonts.HighAnsi = ThemeFont(scheme, fonts.HighAnsiTheme.Value);
+                    }
+                }
             }
         }
 
         public Body Body { get; set; }
+
+        private static string ThemeFont(DocumentFormat.OpenXml.Drawing.FontScheme scheme, ThemeFontValues font)
+        {
+            bool major = font == ThemeFontValues.MajorAscii || font == ThemeFontValues.MajorHighAnsi || font == ThemeFontValues.MajorEastAsia || font == ThemeFontValues.MajorBidi;
+            DocumentFormat.OpenXml.Drawing.FontCollectionType fonts = major ? (DocumentFormat.OpenXml.Drawing.FontCollectionType)scheme.MajorFont : scheme.MinorFont;
+            return fonts != null && fonts.LatinFont != null && fonts.LatinFont.Typeface != null ? fonts.LatinFont.Typeface.Value : null;
+        }
 
         /// <summary>
         /// The list definitions the body's paragraphs refer to, or null.
@@ -163,7 +203,8 @@ namespace SELREVEX.DocIO.DLS
         /// <summary>
         /// A copy of the element under the other format's names: to Word 2003 XML, or back to Open
         /// XML. Namespace declarations are dropped. Reading, Word's section and sub-section
-        /// wrappers give their content, and its other layout hints are left out.
+        /// wrappers give their content, and its other layout hints are left out; smart tags,
+        /// hyperlinks and tracked insertions give their text, other annotations stay out.
         /// </summary>
         private static XElement Translate(XElement element, bool toWordML)
         {
@@ -185,10 +226,14 @@ namespace SELREVEX.DocIO.DLS
                     attributeName = attributeName == "start" ? "left" : "right";
                 string wordMLAttribute = toWordML ? attributeName : attribute.Name.LocalName;
                 string value = attribute.Value;
+                // A number format the table lacks reads as decimal. Values are camelCase in Open
+                // XML and hyphenated in Word 2003 (dottedHeavy, dotted-heavy; pct10, pct-10).
                 if (isWordElement && wordMLName == "nfc" && wordMLAttribute == "val")
-                    value = Rename(NumberFormats, value, toWordML);
-                else if (wordMLAttribute == "line-rule" || wordMLAttribute == "h-rule" || (isWordElement && wordMLName == "highlight" && wordMLAttribute == "val"))
-                    value = toWordML ? Regex.Replace(value, "([a-z])([A-Z])", "$1-$2").ToLowerInvariant() : Regex.Replace(value, "-([a-z])", match => match.Groups[1].Value.ToUpperInvariant());
+                    value = !toWordML && Rename(NumberFormats, value, false) == value ? "decimal" : Rename(NumberFormats, value, toWordML);
+                else if (toWordML && Regex.IsMatch(value, "^[a-z]+([A-Z0-9][a-z0-9]*)+$"))
+                    value = Regex.Replace(value, "(?<!^)(?=[A-Z])|(?<=[a-z])(?=[0-9])", "-").ToLowerInvariant();
+                else if (!toWordML && Regex.IsMatch(value, "^[a-z]+(-[a-z0-9]+)+$"))
+                    value = Regex.Replace(value, "-([a-z0-9])", match => match.Groups[1].Value.ToUpperInvariant());
                 copy.Add(new XAttribute(XName.Get(attributeName, to), value));
             }
             copy.Add(TranslateNodes(element, toWordML));
@@ -202,6 +247,13 @@ namespace SELREVEX.DocIO.DLS
                 XElement child = node as XElement;
                 if (child == null)
                     yield return node;
+                else if (!toWordML && (child.Name.NamespaceName == SmartTagNamespace || child.Name == XName.Get("hlink", WordML2003Namespace)))
+                    foreach (XNode content in TranslateNodes(child, toWordML))
+                        yield return content;
+                else if (!toWordML && child.Name == XName.Get("annotation", AnnotationNamespace) && (string)child.Attribute(XName.Get("type", WordML2003Namespace)) == "Word.Insertion")
+                    foreach (XElement content in child.Elements(XName.Get("content", AnnotationNamespace)))
+                        foreach (XNode run in TranslateNodes(content, toWordML))
+                            yield return run;
                 else if (child.Name.NamespaceName != AuxHintNamespace)
                     yield return Translate(child, toWordML);
                 else if (child.Name.LocalName == "sect" || child.Name.LocalName == "sub-section" || child.Name.LocalName == "pBdrGroup")
