@@ -94,21 +94,24 @@ namespace SELREVEX.DocIO.DLS.Convertors
             return " class=\"" + name + "\"";
         }
 
+        /// <summary>
+        /// Writes the blocks. A list item stays open until the next item of its level or a higher
+        /// one, so a deeper level is written as a list inside it.
+        /// </summary>
         private void WriteBlocks(List<BlockAdv> blocks)
         {
-            ListAdv openList = null;
-            int openLevel = -1;
-            string closeTag = null;
+            List<Tuple<ListAdv, int, string>> openLists = new List<Tuple<ListAdv, int, string>>();
             foreach (BlockAdv block in blocks)
             {
                 ParagraphAdv paragraph = block as ParagraphAdv;
                 ListFormat listFormat = paragraph == null ? null : paragraph.ParagraphFormat.ListFormat;
-                if (closeTag != null && (listFormat == null || listFormat.List != openList || listFormat.ListLevelNumber != openLevel))
-                {
-                    this.body.Append(closeTag).Append("\r\n");
-                    closeTag = null;
-                    openList = null;
-                }
+                int depth = openLists.Count;
+                if (listFormat != null && listFormat.List != null)
+                    while (depth > 0 && (openLists[depth - 1].Item2 > listFormat.ListLevelNumber || (openLists[depth - 1].Item2 == listFormat.ListLevelNumber && openLists[depth - 1].Item1 != listFormat.List)))
+                        depth--;
+                else
+                    depth = 0;
+                this.CloseLists(openLists, depth);
                 if (paragraph == null)
                 {
                     this.WriteTable((TableAdv)block);
@@ -121,25 +124,37 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     this.body.Append("</p>\r\n");
                     continue;
                 }
-                if (openList == null)
+                if (depth > 0 && openLists[depth - 1].Item2 == listFormat.ListLevelNumber)
                 {
-                    openList = listFormat.List;
-                    openLevel = listFormat.ListLevelNumber;
-                    ListLevelAdv level = openList.GetListLevel(openLevel);
+                    this.body.Append("</li>\r\n");
+                }
+                else
+                {
+                    ListLevelAdv level = listFormat.List.GetListLevel(listFormat.ListLevelNumber);
                     string tag = level == null || level.ListLevelPattern == ListLevelPattern.Bullet ? "ul" : "ol";
                     string css = "list-style-type:" + ListStyleType(level) + ";margin-left:" + Points(level == null ? 24 : level.LeftIndent - 24) + ";";
-                    this.body.Append('<').Append(tag).Append(this.Style(css));
+                    this.body.Append(depth > 0 ? "\r\n<" : "<").Append(tag).Append(this.Style(css));
                     if (tag == "ol" && level.StartAt != 1)
                         this.body.Append(" start=\"").Append(level.StartAt).Append('"');
                     this.body.Append(">\r\n");
-                    closeTag = "</" + tag + ">";
+                    openLists.Add(Tuple.Create(listFormat.List, listFormat.ListLevelNumber, "</" + tag + ">"));
                 }
                 this.body.Append("<li").Append(this.Style(ParagraphCss(paragraph.ParagraphFormat, false))).Append('>');
                 this.WriteRuns(paragraph);
-                this.body.Append("</li>\r\n");
             }
-            if (closeTag != null)
-                this.body.Append(closeTag).Append("\r\n");
+            this.CloseLists(openLists, 0);
+        }
+
+        /// <summary>
+        /// Closes the open lists deeper than depth, each with its open item.
+        /// </summary>
+        private void CloseLists(List<Tuple<ListAdv, int, string>> openLists, int depth)
+        {
+            while (openLists.Count > depth)
+            {
+                this.body.Append("</li>\r\n").Append(openLists[openLists.Count - 1].Item3).Append("\r\n");
+                openLists.RemoveAt(openLists.Count - 1);
+            }
         }
 
         private static string ListStyleType(ListLevelAdv level)
@@ -194,6 +209,8 @@ namespace SELREVEX.DocIO.DLS.Convertors
             if (format.Bidi)
                 css.Append("direction:rtl;");
             this.body.Append("<table").Append(this.Style(css.ToString())).Append(">\r\n");
+            List<int[]> columns = table.GetGridColumns();
+            int columnCount = table.GetGridWidths(columns).Length;
             for (int r = 0; r < table.Rows.Count; r++)
             {
                 TableRowAdv row = table.Rows[r];
@@ -201,7 +218,13 @@ namespace SELREVEX.DocIO.DLS.Convertors
                 this.body.Append("<tr").Append(this.Style(rowCss)).Append(">\r\n");
                 for (int c = 0; c < row.Cells.Count; c++)
                 {
-                    this.body.Append("<td").Append(this.Style(CellCss(row.Cells[c], r == 0, r == table.Rows.Count - 1, c == 0, c == row.Cells.Count - 1))).Append(">\r\n");
+                    CellFormat cellFormat = row.Cells[c].CellFormat;
+                    this.body.Append("<td").Append(this.Style(CellCss(row.Cells[c], r == 0, r + cellFormat.RowSpan >= table.Rows.Count, columns[r][c] == 0, columns[r][c] + cellFormat.ColumnSpan >= columnCount)));
+                    if (cellFormat.ColumnSpan > 1)
+                        this.body.Append(" colspan=\"").Append(cellFormat.ColumnSpan).Append('"');
+                    if (cellFormat.RowSpan > 1)
+                        this.body.Append(" rowspan=\"").Append(cellFormat.RowSpan).Append('"');
+                    this.body.Append(">\r\n");
                     this.WriteBlocks(row.Cells[c].Blocks);
                     this.body.Append("</td>\r\n");
                 }

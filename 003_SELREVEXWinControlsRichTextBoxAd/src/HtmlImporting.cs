@@ -358,8 +358,21 @@ namespace SELREVEX.DocIO.DLS.Convertors
                         TableCellAdv cell = new TableCellAdv(row);
                         Dictionary<string, string> cellCss = this.GetCss(cellNode.TagInfo);
                         string value;
-                        if (cellCss.TryGetValue("background-color", out value) && ParseColor(value).HasValue)
+                        if ((cellCss.TryGetValue("background-color", out value) || cellCss.TryGetValue("background", out value)) && ParseColor(value).HasValue)
                             cell.CellFormat.Shading.BackgroundColor = ParseColor(value).Value;
+                        // The width in CSS, else the width attribute (pixels without a unit).
+                        string cellWidth = cellCss.TryGetValue("width", out value) ? value : cellNode.TagInfo.GetAttribute("width");
+                        double number = cellWidth == null ? double.NaN : cellWidth.EndsWith("%") ? ParseNumber(cellWidth.TrimEnd('%')) : double.IsNaN(ToPixels(cellWidth)) ? ParseNumber(cellWidth) : ToPixels(cellWidth);
+                        if (number > 0)
+                        {
+                            cell.CellFormat.PreferredWidthType = cellWidth.EndsWith("%") ? WidthType.Percent : WidthType.Pixel;
+                            cell.CellFormat.PreferredWidth = number;
+                        }
+                        int span;
+                        if (int.TryParse(cellNode.TagInfo.GetAttribute("colspan"), out span) && span > 1)
+                            cell.CellFormat.ColumnSpan = span;
+                        if (int.TryParse(cellNode.TagInfo.GetAttribute("rowspan"), out span) && span > 1)
+                            cell.CellFormat.RowSpan = span;
                         if (cellCss.TryGetValue("vertical-align", out value))
                             cell.CellFormat.VerticalAlignment = value == "middle" ? CellVerticalAlignment.Center : value == "bottom" ? CellVerticalAlignment.Bottom : CellVerticalAlignment.Top;
                         line = line ?? ParseBorder(cellCss);
@@ -476,8 +489,9 @@ namespace SELREVEX.DocIO.DLS.Convertors
             {
                 string value;
                 double number;
+                // A list item's margin adds to its list's indent.
                 if (css.TryGetValue("margin-left", out value) && !double.IsNaN(number = ToPixels(value)))
-                    format.LeftIndent = number;
+                    format.LeftIndent = (format.ListFormat.List != null ? format.LeftIndent : 0) + number;
                 if (css.TryGetValue("margin-right", out value) && !double.IsNaN(number = ToPixels(value)))
                     format.RightIndent = number;
                 if (css.TryGetValue("text-indent", out value) && !double.IsNaN(number = ToPixels(value)))
