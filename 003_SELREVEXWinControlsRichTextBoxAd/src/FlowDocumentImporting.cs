@@ -183,6 +183,10 @@ namespace SELREVEX.DocIO.DLS.Convertors.DocIO.RTF
                 foreach (System.Windows.Documents.TableCell wpfCell in wpfRow.Cells)
                 {
                     TableCellAdv cell = new TableCellAdv(row);
+                    if (wpfCell.ColumnSpan > 1)
+                        cell.CellFormat.ColumnSpan = wpfCell.ColumnSpan;
+                    if (wpfCell.RowSpan > 1)
+                        cell.CellFormat.RowSpan = wpfCell.RowSpan;
                     if (wpfCell.Padding.Left > 0 || wpfCell.Padding.Right > 0 || wpfCell.Padding.Top > 0 || wpfCell.Padding.Bottom > 0)
                     {
                         cell.CellFormat.LeftMargin = wpfCell.Padding.Left;
