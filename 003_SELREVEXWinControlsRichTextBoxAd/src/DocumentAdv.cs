@@ -408,16 +408,24 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// The width of each grid column: a cell of one column gives its width, else a spanning
-        /// cell gives an equal share of its width.
+        /// The number of grid columns.
         /// </summary>
-        internal double[] GetGridWidths(List<int[]> grid)
+        internal int GetGridCount(List<int[]> grid)
         {
             int count = 0;
             for (int r = 0; r < grid.Count; r++)
                 for (int c = 0; c < grid[r].Length; c++)
                     count = Math.Max(count, grid[r][c] + Math.Max(1, this.Rows[r].Cells[c].CellFormat.ColumnSpan));
-            double[] widths = new double[count];
+            return count;
+        }
+
+        /// <summary>
+        /// The width of each grid column: a cell of one column gives its width, else a spanning
+        /// cell gives an equal share of its width.
+        /// </summary>
+        internal double[] GetGridWidths(List<int[]> grid)
+        {
+            double[] widths = new double[this.GetGridCount(grid)];
             foreach (bool single in new[] { true, false })
                 for (int r = 0; r < grid.Count; r++)
                     for (int c = 0; c < grid[r].Length; c++)
@@ -474,7 +482,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal List<BlockAdv> Blocks { get; private set; }
 
         /// <summary>
-        /// The cell's width: its preferred width, else an equal share of the table.
+        /// The cell's width: its preferred width, else an equal share of the table for each grid
+        /// column it spans.
         /// </summary>
         internal double Width
         {
@@ -484,7 +493,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     return this.ConvertPercentToPixel(this.CellFormat.PreferredWidth);
                 if (this.CellFormat.PreferredWidthType == WidthType.Pixel && this.CellFormat.PreferredWidth > 0)
                     return this.CellFormat.PreferredWidth;
-                return this.OwnerTable.Width / Math.Max(1, this.OwnerRow.Cells.Count);
+                TableAdv table = this.OwnerTable;
+                return table.Width / Math.Max(1, table.GetGridCount(table.GetGridColumns())) * Math.Max(1, this.CellFormat.ColumnSpan);
             }
         }
 

@@ -133,7 +133,7 @@ namespace SELREVEX.DocIO.DLS.Convertors
                     ListLevelAdv level = listFormat.List.GetListLevel(listFormat.ListLevelNumber);
                     string tag = level == null || level.ListLevelPattern == ListLevelPattern.Bullet ? "ul" : "ol";
                     string css = "list-style-type:" + ListStyleType(level) + ";margin-left:" + Points(level == null ? 24 : level.LeftIndent - 24) + ";";
-                    this.body.Append(depth > 0 ? "\r\n<" : "<").Append(tag).Append(this.Style(css));
+                    this.body.Append('<').Append(tag).Append(this.Style(css));
                     if (tag == "ol" && level.StartAt != 1)
                         this.body.Append(" start=\"").Append(level.StartAt).Append('"');
                     this.body.Append(">\r\n");

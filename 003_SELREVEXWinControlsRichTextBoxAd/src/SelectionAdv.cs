@@ -225,7 +225,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         }
 
         /// <summary>
-        /// The selected cells of the table: the rectangle between the cells of the two positions.
+        /// The selected cells of the table: in the rows between the cells of the two positions, those
+        /// whose grid columns meet the columns from the first cell to the last.
         /// </summary>
         internal List<TableCellAdv> GetCells()
         {
@@ -235,13 +236,17 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             TableCellAdv firstCell = GetCellIn(table, this.First.Paragraph);
             TableCellAdv lastCell = GetCellIn(table, this.Last.Paragraph) ?? firstCell;
             int firstRow = table.Rows.IndexOf(firstCell.OwnerRow), lastRow = table.Rows.IndexOf(lastCell.OwnerRow);
-            int firstColumn = firstCell.OwnerRow.Cells.IndexOf(firstCell), lastColumn = lastCell.OwnerRow.Cells.IndexOf(lastCell);
+            List<int[]> grid = table.GetGridColumns();
+            int firstColumn = grid[firstRow][firstCell.OwnerRow.Cells.IndexOf(firstCell)], lastColumn = grid[lastRow][lastCell.OwnerRow.Cells.IndexOf(lastCell)];
+            int left = Math.Min(firstColumn, lastColumn);
+            int right = Math.Max(firstColumn + Math.Max(1, firstCell.CellFormat.ColumnSpan), lastColumn + Math.Max(1, lastCell.CellFormat.ColumnSpan));
             List<TableCellAdv> cells = new List<TableCellAdv>();
             for (int r = Math.Min(firstRow, lastRow); r <= Math.Max(firstRow, lastRow); r++)
             {
                 List<TableCellAdv> rowCells = table.Rows[r].Cells;
-                for (int c = Math.Min(firstColumn, lastColumn); c <= Math.Max(firstColumn, lastColumn) && c < rowCells.Count; c++)
-                    cells.Add(rowCells[c]);
+                for (int c = 0; c < rowCells.Count; c++)
+                    if (grid[r][c] < right && grid[r][c] + Math.Max(1, rowCells[c].CellFormat.ColumnSpan) > left)
+                        cells.Add(rowCells[c]);
             }
             return cells;
         }
