@@ -28,12 +28,16 @@ namespace ELDENO.TextEditor
         double ManuallyFontSize = 0;
         internal static bool isRunedInternal = false;
         private bool? openingorNew = false;
+        static StextEditor()
+        {
+            // Metadata can be overridden once per type, so it is registered once for every editor.
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(SfRichTextRibbon), new FrameworkPropertyMetadata(typeof(SfRichTextRibbon)));
+        }
         public StextEditor()
         {
             this.InitializeComponent();
             this.Loaded += this.OnSfRichTextRibbonLoaded;
             this.Unloaded += this.OnUnloaded;
-            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(SfRichTextRibbon), new FrameworkPropertyMetadata(typeof(SfRichTextRibbon)));
             openWin.Visibility = Visibility.Collapsed;
         }
 
@@ -319,7 +323,7 @@ namespace ELDENO.TextEditor
                     else if (richTextBoxAdv.Selection.CharacterFormat.FontSize < 8)
                         richTextBoxAdv.Selection.CharacterFormat.FontSize = richTextBoxAdv.Selection.CharacterFormat.FontSize + 1;
                     else
-                        richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.OrderBy(d => Math.Abs(d - richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(1);
+                        richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.First(d => d > richTextBoxAdv.Selection.CharacterFormat.FontSize);
 
                     return;
                 }
@@ -357,9 +361,9 @@ namespace ELDENO.TextEditor
                     return;
                 }
 
-                // ElementAt(0) is the nearest preset, for example 100 becomes 96 and 13 becomes
-                // 12, because on a tie the smaller entry comes first in the array.
-                richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.OrderBy(d => Math.Abs(d - richTextBoxAdv.Selection.CharacterFormat.FontSize)).ElementAt(0);
+                // The size goes to the largest preset below it, for example 100 becomes 96 and
+                // 11.8 becomes 11.
+                richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.Last(d => d < richTextBoxAdv.Selection.CharacterFormat.FontSize);
             }
         }
 
@@ -689,7 +693,7 @@ namespace ELDENO.TextEditor
         /// </summary>
         private static string LineSpacingParameter(MenuItem item)
         {
-            return double.Parse(item.Header.ToString(), System.Globalization.CultureInfo.InvariantCulture).ToString();
+            return double.Parse(item.Header.ToString(), System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
         #endregion
 
