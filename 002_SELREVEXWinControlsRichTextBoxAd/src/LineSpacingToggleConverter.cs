@@ -10,9 +10,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         public object Convert(object value, Type targetType, object parameter,
                               System.Globalization.CultureInfo culture)
         {
-            // Matches only when the rounded value's culture-formatted text equals the parameter
-            // text, so 1.5 matches "1.5" but not "1.50".
-            if (Math.Round((double)value, 2).ToString() == parameter.ToString())
+            // Matches only when the rounded value's invariant text equals the parameter text, so
+            // 1.5 matches "1.5" but not "1.50" or "1,5".
+            if (Math.Round((double)value, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) == parameter.ToString())
                 return true;
             return false;
         }
@@ -24,7 +24,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             double param = 1;
             if (parameter is string)
             {
-                param = double.Parse(parameter.ToString());
+                param = double.Parse(parameter.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             }
             return param >= 1 ? param : 1;
         }

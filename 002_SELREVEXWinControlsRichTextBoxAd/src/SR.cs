@@ -83,14 +83,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         public static void SetResources(Assembly assembly, string nameSpace)
         {
             SR loader = GetLoader(assembly: assembly, nameSpace: nameSpace);
-            ResourceManager manager = loader.resources;
+            ResourceManager manager = GetLocalizedResourceManager(assembly, nameSpace, false);
             if (manager == null)
                 manager = GetLocalizedResourceManager(assembly, nameSpace, true);
 
             if (manager == null)
             {
-                // Reached only when no manager is set, so the host application's assembly replaces
-                // the caller's before the two lookups below.
+                // Reached only when the caller's assembly has no table, so the host application's
+                // assembly replaces it before the two lookups below.
                 assembly = Application.Current.GetType().Assembly;
                 nameSpace = assembly.FullName.Split(new char[1] { ',' })[0];
             }
