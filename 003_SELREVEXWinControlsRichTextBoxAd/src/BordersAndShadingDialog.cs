@@ -945,9 +945,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 }
                 else
                 {
-                    // For a cell, Box is chosen only when the four outer sides and both diagonals
-                    // are set. Any other combination is Custom.
-                    if (TopBorder && BottomBorder && LeftBorder && RightBorder && DiagonalDownBorder && DiagonalUpBorder)
+                    // For a cell, Box is chosen only when the four outer sides are set and neither
+                    // diagonal is. Any other combination is Custom, which keeps the diagonals.
+                    if (TopBorder && BottomBorder && LeftBorder && RightBorder && !DiagonalDownBorder && !DiagonalUpBorder)
                     {
                         BoxBorder = TopBorder && BottomBorder && LeftBorder && RightBorder;
                     }

@@ -43,7 +43,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 highlightColorBrush = value;
-                NotifyPropertyChanged("HighlightColor");
+                NotifyPropertyChanged("HighlightColorBrush");
             }
         }
 

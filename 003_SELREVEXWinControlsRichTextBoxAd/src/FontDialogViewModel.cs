@@ -30,7 +30,13 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         {
             get { return characterFormat; }
             set {
+                // The handler moves to the new format, so its changes still reach FontStyle and
+                // the preview.
+                if (characterFormat != null)
+                    characterFormat.PropertyChanged -= CharacterFormat_PropertyChanged;
                 characterFormat = value; 
+                if (characterFormat != null)
+                    characterFormat.PropertyChanged += CharacterFormat_PropertyChanged;
             }
         }
 

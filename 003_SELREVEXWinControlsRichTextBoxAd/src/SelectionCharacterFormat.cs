@@ -693,6 +693,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             italicBidi = null;
             fontSizeBidi = null;
             fontFamilyBidi = null;
+            highlightColor = null;
         }
 
         /// <summary>

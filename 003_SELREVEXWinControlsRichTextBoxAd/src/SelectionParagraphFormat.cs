@@ -555,23 +555,24 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 if (listAdv.AbstractList != null)
                 {
                     // Reuses an equivalent abstract list or list already in the document, and
-                    // clones and registers one only when none exists.
+                    // clones and registers one only when none exists. A list with no abstract
+                    // list gets a new one with a single level.
                     abstractList = document.GetAbstractListAdvIfExist(listAdv.AbstractList);
-                    if (abstractList == null)
+                }
+                if (abstractList == null)
+                {
+                    abstractList = new AbstractListAdv(null);
+                    if (listAdv.AbstractList != null)
                     {
-                        abstractList = new AbstractListAdv(null);
-                        if (listAdv.AbstractList != null)
+                        for (int index = 0; index < listAdv.AbstractList.Levels.Count; index++)
                         {
-                            for (int index = 0; index < listAdv.AbstractList.Levels.Count; index++)
-                            {
-                                ListLevelAdv listLevel = listAdv.AbstractList.Levels[index].Clone();
-                                abstractList.Levels.Add(listLevel);
-                            }
+                            ListLevelAdv listLevel = listAdv.AbstractList.Levels[index].Clone();
+                            abstractList.Levels.Add(listLevel);
                         }
-                        else
-                            abstractList.AddListLevel();
-                        document.AbstractLists.Add(abstractList);
                     }
+                    else
+                        abstractList.AddListLevel();
+                    document.AbstractLists.Add(abstractList);
                 }
                 list = document.GetListAdvIfExist(listAdv, abstractList);
                 if (list == null)

@@ -149,9 +149,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal void CombineFormat(SectionFormat format)
         {
             if (PageSize.Height > 0 && PageSize.Height != format.PageSize.Height)
-                pageSize.Height = 0;
+                PageSize = new Size(PageSize.Width, 0);
             if (PageSize.Width > 0 && PageSize.Width != format.PageSize.Width)
-                pageSize.Width = 0;
+                PageSize = new Size(0, PageSize.Height);
             if (PageMargin.Left > -1 && PageMargin.Left != format.PageMargin.Left)
                 PageMargin = new Thickness(-1, PageMargin.Top, PageMargin.Right, PageMargin.Bottom);
             if (PageMargin.Top > -1 && PageMargin.Top != format.PageMargin.Top)

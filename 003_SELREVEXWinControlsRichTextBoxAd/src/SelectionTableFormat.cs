@@ -375,7 +375,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             this.LeftMargin = format.LeftMargin;
             this.RightMargin = format.RightMargin;
             this.TopMargin = format.TopMargin;
-            this.bottomMargin = format.BottomMargin;
+            this.BottomMargin = format.BottomMargin;
             this.CellSpacing = format.CellSpacing;
             this.Bidi = format.Bidi;
         }
@@ -395,7 +395,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             this.LeftMargin = format.LeftMargin;
             this.RightMargin = format.RightMargin;
             this.TopMargin = format.TopMargin;
-            this.bottomMargin = format.BottomMargin;
+            this.BottomMargin = format.BottomMargin;
             this.CellSpacing = format.CellSpacing;
             this.Bidi = format.Bidi;
         }

@@ -82,13 +82,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             Container.ClearValue(UIElement.RenderTransformProperty);
 
             PageAdv adv = LayoutedWidget.Page;
-            // Grows only a clipped box whose visible part is already above the panel minimum. The
-            // new visible height is capped at 300, and the boxes below shift by that height minus
-            // the minimum. For example, Height 450 and minimum 40 give 300 and a shift of 260.
-            if (LayoutedWidget.VisibleHeight < LayoutedWidget.Height && LayoutedWidget.VisibleHeight > adv.ReviewPanelMinimumHeight)
+            // Grows only a clipped box whose visible part is at least the panel minimum. The new
+            // visible height is capped at 300, and the boxes below shift by the growth. For
+            // example, Height 450 and visible 60 give 300 and a shift of 240.
+            if (LayoutedWidget.VisibleHeight < LayoutedWidget.Height && LayoutedWidget.VisibleHeight >= adv.ReviewPanelMinimumHeight)
             {
+                var delta = -LayoutedWidget.VisibleHeight;
                 LayoutedWidget.VisibleHeight = LayoutedWidget.Height < 300 ? LayoutedWidget.Height : 300;
-                adv.ShiftCommentWidgets(LayoutedWidget.VisibleHeight - adv.ReviewPanelMinimumHeight, LayoutedWidget);
+                adv.ShiftCommentWidgets(delta + LayoutedWidget.VisibleHeight, LayoutedWidget);
             }
             else
                 UpdateVisibleArea();

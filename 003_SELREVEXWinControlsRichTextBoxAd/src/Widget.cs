@@ -135,12 +135,12 @@ internal abstract class Widget : IWidget
         if (ContainerWidget != null)
         {
             // Detaching happens first, so a move within the same container also works, and an
-            // emptied source cell is disposed.
+            // emptied source cell other than the target is disposed.
             ContainerWidget.ChildWidgets.Remove(this);
             ContainerWidget.Height -= Height;
             if (ContainerWidget.ChildWidgets == null || ContainerWidget.ChildWidgets.Count == 0)
             {
-                if (ContainerWidget is TableCellWidget)
+                if (ContainerWidget is TableCellWidget && ContainerWidget != cellWidget)
                 {
                     (ContainerWidget as TableCellWidget)!.Dispose();
                 }
@@ -186,7 +186,7 @@ internal abstract class Widget : IWidget
             ContainerWidget.Height -= Height;
             if (ContainerWidget.ChildWidgets == null || ContainerWidget.ChildWidgets.Count == 0)
             {
-                if (ContainerWidget is BodyWidget)
+                if (ContainerWidget is BodyWidget && ContainerWidget != bodyWidget)
                 {
                     (ContainerWidget as BodyWidget)!.Dispose();
                 }
