@@ -27,7 +27,7 @@ namespace ELDENO.TextEditor
         public Border parBorder { get; set; }
         double ManuallyFontSize = 0;
         internal static bool isRunedInternal = false;
-        private bool? openingorNew = false;
+        private bool? openingOrNew = false;
         static StextEditor()
         {
             // Metadata can be overridden once per type, so it is registered once for every editor.
@@ -172,12 +172,11 @@ namespace ELDENO.TextEditor
                 if (!fontSizes.Contains(s))
                 {
                     fontSizeComboBox.ItemsSource = null;
-                    List<double> lst = fontSizes.ToList();
-                    lst.Add(s);
-                    lst.Sort();
-                    fontSizeComboBox.ItemsSource = lst.ToArray();
+                    List<double> sizes = fontSizes.ToList();
+                    sizes.Add(s);
+                    sizes.Sort();
+                    fontSizeComboBox.ItemsSource = sizes.ToArray();
                 }
-                fontSizes = null;
                 // Selecting the value pushes it to the selection's font size through the two-way
                 // SelectedValue binding in the XAML.
                 fontSizeComboBox.SelectedValue = s;
@@ -254,7 +253,7 @@ namespace ELDENO.TextEditor
             this.fontColorPicker.SetBinding(ColorPickerPalette.ColorProperty, new Binding() { Path = new PropertyPath("Selection.CharacterFormat.FontColor"), Mode = BindingMode.TwoWay, Converter = new FontColorConverter() });
             this.fontColorPicker.ColorChanged += new PropertyChangedCallback(FontColorPicker_ColorChanged);
             this.fontColorPicker.MoreColorWindowOpening += new ColorPickerPalette.MoreColorWindowEventHandler(fontColorPicker_MoreColorWindowOpening);
-            this.BtnBakColor.Click += new RoutedEventHandler(btnBakColor_Click);
+            this.BtnBackColor.Click += new RoutedEventHandler(BtnBackColor_Click);
             this.NoHighlightButton.Click += new RoutedEventHandler(DropDownItem_Click);
             this.YellowHighlightButton.Click += new RoutedEventHandler(DropDownItem_Click);
             this.BrightGreenHighlightButton.Click += new RoutedEventHandler(DropDownItem_Click);
@@ -285,8 +284,8 @@ namespace ELDENO.TextEditor
             this.fitOnePageButton.Click += new RoutedEventHandler(ZoomButton_Click);
             this.fitMultiPagesButton.Click += new RoutedEventHandler(ZoomButton_Click);
             this.fitPageWidthButton.Click += new RoutedEventHandler(ZoomButton_Click);
-            this.pagelayout.Click += new RoutedEventHandler(LayoutButton_Click);
-            this.weplayout.Click += new RoutedEventHandler(LayoutButton_Click);
+            this.pageLayout.Click += new RoutedEventHandler(LayoutButton_Click);
+            this.webLayout.Click += new RoutedEventHandler(LayoutButton_Click);
             this.ltr.Click += new RoutedEventHandler(DirectionButton_Click);
             this.rtl.Click += new RoutedEventHandler(DirectionButton_Click);
             this.TablePicker.Command = SfRichTextBoxAdv.InsertTableCommand;
@@ -306,10 +305,10 @@ namespace ELDENO.TextEditor
 
             if (richTextBoxAdv != null)
             {
-                double[] fontSizs = new double[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 26, 28, 36, 48, 72, 96 };
+                double[] fontSizes = new double[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 26, 28, 36, 48, 72, 96 };
                 // Sizes at or above the last preset, 96, grow in steps of 10, for example 96 to
                 // 106 and 106 to 116.
-                if (richTextBoxAdv.Selection.CharacterFormat.FontSize >= fontSizs[fontSizs.Length - 1])
+                if (richTextBoxAdv.Selection.CharacterFormat.FontSize >= fontSizes[fontSizes.Length - 1])
                 {
                     richTextBoxAdv.Selection.CharacterFormat.FontSize += 10;
                     return;
@@ -323,7 +322,7 @@ namespace ELDENO.TextEditor
                     else if (richTextBoxAdv.Selection.CharacterFormat.FontSize < 8)
                         richTextBoxAdv.Selection.CharacterFormat.FontSize = richTextBoxAdv.Selection.CharacterFormat.FontSize + 1;
                     else
-                        richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.First(d => d > richTextBoxAdv.Selection.CharacterFormat.FontSize);
+                        richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.First(d => d > richTextBoxAdv.Selection.CharacterFormat.FontSize);
 
                     return;
                 }
@@ -342,7 +341,7 @@ namespace ELDENO.TextEditor
                 if (richTextBoxAdv.Selection.CharacterFormat.FontSize - 1 <= 0)
                     return;
 
-                double[] fontSizs = new double[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 26, 28, 36, 48, 72, 96 };
+                double[] fontSizes = new double[] { 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 26, 28, 36, 48, 72, 96 };
                 // When the size is a list entry, stepping the index down selects the next smaller
                 // preset through the binding.
                 if (fontSizeComboBox.SelectedIndex > 0)
@@ -355,7 +354,7 @@ namespace ELDENO.TextEditor
                     richTextBoxAdv.Selection.CharacterFormat.FontSize = richTextBoxAdv.Selection.CharacterFormat.FontSize - 1;
                     return;
                 }
-                else if ((richTextBoxAdv.Selection.CharacterFormat.FontSize - 10) > fontSizs[fontSizs.Length - 1])
+                else if ((richTextBoxAdv.Selection.CharacterFormat.FontSize - 10) > fontSizes[fontSizes.Length - 1])
                 {
                     richTextBoxAdv.Selection.CharacterFormat.FontSize -= 10;
                     return;
@@ -363,7 +362,7 @@ namespace ELDENO.TextEditor
 
                 // The size goes to the largest preset below it, for example 100 becomes 96 and
                 // 11.8 becomes 11.
-                richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizs.Last(d => d < richTextBoxAdv.Selection.CharacterFormat.FontSize);
+                richTextBoxAdv.Selection.CharacterFormat.FontSize = fontSizes.Last(d => d < richTextBoxAdv.Selection.CharacterFormat.FontSize);
             }
         }
 
@@ -393,13 +392,13 @@ namespace ELDENO.TextEditor
             {
                 // The split button's face reapplies the most recently used colour, and only when
                 // that colour is a solid brush.
-                if (this.fontColorPicker != null && richTextBoxAdv != null && this.fontColorPicker.RecentlyUsedCollection.Count > 0 && this.fontColorPicker.RecentlyUsedCollection[0].Color is SolidColorBrush)
+                if (this.fontColorPicker.RecentlyUsedCollection.Count > 0 && this.fontColorPicker.RecentlyUsedCollection[0].Color is SolidColorBrush)
                 {
                     richTextBoxAdv.Selection.CharacterFormat.FontColor = ((this.fontColorPicker.RecentlyUsedCollection[0].Color as SolidColorBrush).Color);
                 }
             }
         }
-        private void btnBakColor_Click(object sender, RoutedEventArgs e)
+        private void BtnBackColor_Click(object sender, RoutedEventArgs e)
         {
             if (richTextBoxAdv != null)
             {
@@ -643,7 +642,7 @@ namespace ELDENO.TextEditor
         }
         #endregion
 
-        #region SplitButton Indentation Click Events
+        #region List SplitButton Click Events
         private void BulletedListSplitButton_Click(object sender, RoutedEventArgs e)
         {
             ListViewModel viewModel = (sender as FrameworkElement).DataContext as ListViewModel;
@@ -759,7 +758,7 @@ namespace ELDENO.TextEditor
         {
             if (richTextBoxAdv != null)
             {
-                richTextBoxAdv.LayoutType = sender == this.pagelayout ? LayoutType.Pages : LayoutType.Block;
+                richTextBoxAdv.LayoutType = sender == this.pageLayout ? LayoutType.Pages : LayoutType.Block;
             }
         }
 
@@ -775,14 +774,14 @@ namespace ELDENO.TextEditor
             this.fontFamilyComboBox.SetBinding(ComboBox.TextProperty, new Binding("Selection.CharacterFormat.FontFamily") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
             this.bold.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Bold") { Mode = BindingMode.TwoWay });
             this.italic.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Italic") { Mode = BindingMode.TwoWay });
-            this.under.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Underline") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = SELREVEX.SH.Ogl.Rehber.Underline.Single, Off = SELREVEX.SH.Ogl.Rehber.Underline.None } });
-            this.strik.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.StrikeThrough") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = StrikeThrough.SingleStrike, Off = StrikeThrough.None } });
+            this.underline.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.Underline") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = SELREVEX.SH.Ogl.Rehber.Underline.Single, Off = SELREVEX.SH.Ogl.Rehber.Underline.None } });
+            this.strikethrough.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.StrikeThrough") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = StrikeThrough.SingleStrike, Off = StrikeThrough.None } });
             this.sub.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.BaselineAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = BaselineAlignment.Subscript, Off = BaselineAlignment.Baseline } });
             this.super.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.CharacterFormat.BaselineAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = BaselineAlignment.Superscript, Off = BaselineAlignment.Baseline } });
             this.left.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Left } });
             this.center.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Center } });
             this.right.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Right } });
-            this.justy.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Justify } });
+            this.justify.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.TextAlignment") { Mode = BindingMode.TwoWay, Converter = new ToggleConverter() { On = TextAlignment.Justify } });
             this.ltr.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.Bidi") { Mode = BindingMode.OneWay, Converter = new ToggleConverter() { On = false } });
             this.rtl.SetBinding(RibbonButton.IsSelectedProperty, new Binding("Selection.ParagraphFormat.Bidi") { Mode = BindingMode.OneWay, Converter = new ToggleConverter() { On = true } });
             // Each highlight button is checked while the selection has its colour, named as the
@@ -811,7 +810,7 @@ namespace ELDENO.TextEditor
             this.fontColorSplitButton.Click -= new RoutedEventHandler(FontColorSplitButton_Click);
             this.fontColorPicker.ColorChanged -= new PropertyChangedCallback(FontColorPicker_ColorChanged);
             this.fontColorPicker.MoreColorWindowOpening -= new ColorPickerPalette.MoreColorWindowEventHandler(fontColorPicker_MoreColorWindowOpening);
-            this.BtnBakColor.Click -= new RoutedEventHandler(btnBakColor_Click);
+            this.BtnBackColor.Click -= new RoutedEventHandler(BtnBackColor_Click);
             this.NoHighlightButton.Click -= new RoutedEventHandler(DropDownItem_Click);
             this.YellowHighlightButton.Click -= new RoutedEventHandler(DropDownItem_Click);
             this.BrightGreenHighlightButton.Click -= new RoutedEventHandler(DropDownItem_Click);
@@ -841,8 +840,8 @@ namespace ELDENO.TextEditor
             this.fitOnePageButton.Click -= new RoutedEventHandler(ZoomButton_Click);
             this.fitMultiPagesButton.Click -= new RoutedEventHandler(ZoomButton_Click);
             this.fitPageWidthButton.Click -= new RoutedEventHandler(ZoomButton_Click);
-            this.pagelayout.Click -= new RoutedEventHandler(LayoutButton_Click);
-            this.weplayout.Click -= new RoutedEventHandler(LayoutButton_Click);
+            this.pageLayout.Click -= new RoutedEventHandler(LayoutButton_Click);
+            this.webLayout.Click -= new RoutedEventHandler(LayoutButton_Click);
             this.ltr.Click -= new RoutedEventHandler(DirectionButton_Click);
             this.rtl.Click -= new RoutedEventHandler(DirectionButton_Click);
         }
@@ -1016,10 +1015,10 @@ namespace ELDENO.TextEditor
             {
                 this.tableTabGroup.IsGroupVisible = false;
             }
-            UnlinkChildrens(this.GetTemplateChild("HomeTab") as RibbonTab);
-            UnlinkChildrens(this.GetTemplateChild("InsertTab") as RibbonTab);
-            UnlinkChildrens(this.GetTemplateChild("ReviewTab") as RibbonTab);
-            UnlinkChildrens(this.GetTemplateChild("ViewTab") as RibbonTab);
+            UnlinkChildren(this.GetTemplateChild("HomeTab") as RibbonTab);
+            UnlinkChildren(this.GetTemplateChild("InsertTab") as RibbonTab);
+            UnlinkChildren(this.GetTemplateChild("ReviewTab") as RibbonTab);
+            UnlinkChildren(this.GetTemplateChild("ViewTab") as RibbonTab);
             this.DataContext = null;
             fontFamilyComboBox = null;
             fontSizeComboBox = null;
@@ -1044,7 +1043,7 @@ namespace ELDENO.TextEditor
         /// Recursively detaches and clears the children of panels, items controls and content
         /// controls so the ribbon tree drops its references to them.
         /// </summary>
-        private void UnlinkChildrens(UIElement element)
+        private void UnlinkChildren(UIElement element)
         {
             if (element == null) return;
             if (element is Panel)
@@ -1052,7 +1051,7 @@ namespace ELDENO.TextEditor
                 for (int i = 0; i < (element as Panel).Children.Count; i++, i--)
                 {
                     UIElement child = (element as Panel).Children[i];
-                    this.UnlinkChildrens(child);
+                    this.UnlinkChildren(child);
                     (element as Panel).Children.Remove(child);
                 }
                 return;
@@ -1064,7 +1063,7 @@ namespace ELDENO.TextEditor
                     UIElement item = (element as ItemsControl).Items[i] as UIElement;
                     if (item != null)
                     {
-                        this.UnlinkChildrens(item);
+                        this.UnlinkChildren(item);
                         if (item is RibbonBar)
                         {
                             BindingOperations.ClearAllBindings(item);
@@ -1107,7 +1106,7 @@ namespace ELDENO.TextEditor
             }
             else if (element is ContentControl)
             {
-                this.UnlinkChildrens((element as ContentControl).Content as UIElement);
+                this.UnlinkChildren((element as ContentControl).Content as UIElement);
                 BindingOperations.ClearAllBindings(element);
                 this.ClearProperties(element);
                 (element as ContentControl).Content = null;
@@ -1115,7 +1114,7 @@ namespace ELDENO.TextEditor
             }
             else if (element is UserControl)
             {
-                this.UnlinkChildrens((element as UserControl).Content as UIElement);
+                this.UnlinkChildren((element as UserControl).Content as UIElement);
                 BindingOperations.ClearAllBindings(element);
                 this.ClearProperties(element);
                 (element as UserControl).Content = null;
@@ -1180,12 +1179,12 @@ namespace ELDENO.TextEditor
         /// Holds the Tag of the last shade button, "1" to "4". The default "2" matches the
         /// LightGray shade.
         /// </summary>
-        string bakColor = "2";
+        string backColor = "2";
         private void ColorBtn_Click(object sender, RoutedEventArgs e)
         {
             richTextBoxAdv.Viewer.Background = (sender as System.Windows.Controls.Button).Background;
             // Storing the Tag lets SetBackColor reapply the same shade later.
-            bakColor = (sender as System.Windows.Controls.Button).Tag.ToString();
+            backColor = (sender as System.Windows.Controls.Button).Tag.ToString();
         }
 
         /// <summary>
@@ -1193,19 +1192,19 @@ namespace ELDENO.TextEditor
         /// </summary>
         internal void SetBackColor()
         {
-            if (bakColor == "1")
+            if (backColor == "1")
             {
                 richTextBoxAdv.Viewer.Background = Brushes.WhiteSmoke;
             }
-            else if (bakColor == "2")
+            else if (backColor == "2")
             {
                 richTextBoxAdv.Viewer.Background = Brushes.LightGray;
             }
-            else if (bakColor == "3")
+            else if (backColor == "3")
             {
                 richTextBoxAdv.Viewer.Background = Brushes.Silver;
             }
-            else if (bakColor == "4")
+            else if (backColor == "4")
             {
                 richTextBoxAdv.Viewer.Background = Brushes.DimGray;
             }
