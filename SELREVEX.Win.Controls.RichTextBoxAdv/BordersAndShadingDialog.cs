@@ -239,8 +239,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 // not which are on. Bits: 0x01 top, 0x02 bottom, 0x04 left, 0x08 right, 0x10
                 // vertical, 0x20 horizontal, 0x40 diagonal up, 0x80 diagonal down. No shown code
                 // clears a bit once it is set.
-                flags &= (byte)(0xFE);
-                flags |= (byte)(0x01);
+                flags &= 0xFE;
+                flags |= 0x01;
                 NotifyPropertyChanged("TopBorder");
             }
         }
@@ -257,8 +257,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 bottomBorder = value;
-                flags &= (byte)(0xFD);
-                flags |= (byte)(0x02);
+                flags &= 0xFD;
+                flags |= 0x02;
                 NotifyPropertyChanged("BottomBorder");
             }
         }
@@ -275,8 +275,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 leftBorder = value;
-                flags &= (byte)(0xFB);
-                flags |= (byte)(0x04);
+                flags &= 0xFB;
+                flags |= 0x04;
                 NotifyPropertyChanged("LeftBorder");
             }
         }
@@ -293,8 +293,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 rightBorder = value;
-                flags &= (byte)(0xF7);
-                flags |= (byte)(0x08);
+                flags &= 0xF7;
+                flags |= 0x08;
                 NotifyPropertyChanged("RightBorder");
             }
         }
@@ -311,8 +311,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 verticalBorder = value;
-                flags &= (byte)(0xEF);
-                flags |= (byte)(0x10);
+                flags &= 0xEF;
+                flags |= 0x10;
                 NotifyPropertyChanged("VerticalBorder");
             }
         }
@@ -329,8 +329,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 horizontalBorder = value;
-                flags &= (byte)(0xDF);
-                flags |= (byte)(0x20);
+                flags &= 0xDF;
+                flags |= 0x20;
                 NotifyPropertyChanged("HorizontalBorder");
             }
         }
@@ -347,8 +347,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 diagonalUpBorder = value;
-                flags &= (byte)(0xBF);
-                flags |= (byte)(0x40);
+                flags &= 0xBF;
+                flags |= 0x40;
                 NotifyPropertyChanged("DiagonalUpBorder");
             }
         }
@@ -365,8 +365,8 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             set
             {
                 diagonalDownBorder = value;
-                flags &= (byte)(0x7F);
-                flags |= (byte)(0x80);
+                flags &= 0x7F;
+                flags |= 0x80;
                 NotifyPropertyChanged("DiagonalDownBorder");
             }
         }
@@ -911,15 +911,12 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                     {
                         if (TopBorder && BottomBorder && LeftBorder && RightBorder && HorizontalBorder && VerticalBorder && !DiagonalUpBorder && !DiagonalDownBorder)
                         {
-                            if (TopBorder && BottomBorder && LeftBorder && RightBorder && HorizontalBorder && VerticalBorder && !DiagonalUpBorder && !DiagonalDownBorder)
+                            if (borders.Top.HasNoneStyle && borders.Bottom.HasNoneStyle && borders.Left.HasNoneStyle && borders.Right.HasNoneStyle && borders.Horizontal.HasNoneStyle && borders.Vertical.HasNoneStyle)
                             {
-                                if (borders.Top.HasNoneStyle && borders.Bottom.HasNoneStyle && borders.Left.HasNoneStyle && borders.Right.HasNoneStyle && borders.Horizontal.HasNoneStyle && borders.Vertical.HasNoneStyle)
-                                {
-                                    NoBorder = true;
-                                    return;
-                                }
-                                AllBorder = true;                                
+                                NoBorder = true;
+                                return;
                             }
+                            AllBorder = true;                                
                         }
                         else 
                         {
@@ -971,9 +968,9 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             this.IsShadingModified = false;
         }
 
-        private SELREVEX.Win.Controls.RichTextBoxAdv.Border GetBorder()
+        private Border GetBorder()
         {
-            Border border = new Win.Controls.RichTextBoxAdv.Border();
+            Border border = new Border();
             border.Color = this.BorderColor;
             // A new Border is built on every call, so no two sides share one instance.
             border.LineStyle = GetLineStyle(this.LineStyleCollection[this.LineStyle]);

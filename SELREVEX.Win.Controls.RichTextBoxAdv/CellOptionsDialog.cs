@@ -87,15 +87,15 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Button applyTable = GetTemplateChild("PART_ApplyCellOptionsButton") as Button;
-            if (applyTable != null)
+            Button applyCellOptionsButton = GetTemplateChild("PART_ApplyCellOptionsButton") as Button;
+            if (applyCellOptionsButton != null)
             {
-                applyTable.Click += ApplyCellOptionsButton_Click;
+                applyCellOptionsButton.Click += ApplyCellOptionsButton_Click;
             }
-            Button cancel = GetTemplateChild("PART_CancelButton") as Button;
-            if (cancel != null)
+            Button cancelButton = GetTemplateChild("PART_CancelButton") as Button;
+            if (cancelButton != null)
             {
-                cancel.Click += CancelButton_Click;
+                cancelButton.Click += CancelButton_Click;
             }
             // Runs after the template parts are wired so the fields hold the current cell's
             // margins when shown.
@@ -128,7 +128,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 CellFormat format =null;
                 if(IsOpenedOnTableProperties)
                 {
-                   format = this.RichTextBoxAdv.TableDialog.SelectedCell.CellFormat as CellFormat;                    
+                   format = this.RichTextBoxAdv.TableDialog.SelectedCell.CellFormat;                    
                 }
                 else
                 {
@@ -228,15 +228,15 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
         internal override void Dispose()
         {
             // Detaches the same handlers attached in OnApplyTemplate.
-            Button applyTable = GetTemplateChild("PART_ApplyCellOptionsButton") as Button;
-            if (applyTable != null)
+            Button applyCellOptionsButton = GetTemplateChild("PART_ApplyCellOptionsButton") as Button;
+            if (applyCellOptionsButton != null)
             {
-                applyTable.Click -= ApplyCellOptionsButton_Click;
+                applyCellOptionsButton.Click -= ApplyCellOptionsButton_Click;
             }
-            Button cancel = GetTemplateChild("PART_CancelButton") as Button;
-            if (cancel != null)
+            Button cancelButton = GetTemplateChild("PART_CancelButton") as Button;
+            if (cancelButton != null)
             {
-                cancel.Click -= CancelButton_Click;
+                cancelButton.Click -= CancelButton_Click;
             }
             base.Dispose();
         }

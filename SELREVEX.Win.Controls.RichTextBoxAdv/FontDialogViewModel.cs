@@ -101,11 +101,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 // Writes the field, not the property, because the setter would write Bold and
                 // Italic back into the format.
                 fontStyle = string.Empty;
-                if (characterFormat.Bold.HasValue && characterFormat.Bold.HasValue && characterFormat.Bold.Value)
+                if (characterFormat.Bold.HasValue && characterFormat.Bold.Value)
                 {
                     fontStyle = "Bold";
                 }
-                if (characterFormat.Italic.HasValue && characterFormat.Italic.HasValue && characterFormat.Italic.Value)
+                if (characterFormat.Italic.HasValue && characterFormat.Italic.Value)
                 {
                     fontStyle += "Italic";
                 }

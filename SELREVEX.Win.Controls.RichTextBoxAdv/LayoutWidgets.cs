@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 
 // Stand-ins for the layout engine's widgets, pages and comments: no layout is computed here. Each
-// class holds what it is given and offers the members the first commit's widget code calls.
+// class holds what it is given and offers the members the widget code calls.
 namespace SELREVEX.Win.Controls.RichTextBoxAdv
 {
     /// <summary>

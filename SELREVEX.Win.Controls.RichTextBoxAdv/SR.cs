@@ -10,7 +10,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 	{
 		private ResourceManager resources;
 		private static SR loader;
-		//Constructores
+		//Constructors
 
 		private  SR()
 		{
@@ -114,14 +114,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 				// A manager counts as found only if it yields a resource set for en-US, falling
 				// back through parents and loading as needed.
 				CultureInfo culture = new CultureInfo("en-US");
-				Assembly assemblys = Assembly.GetExecutingAssembly();
+				Assembly executingAssembly = Assembly.GetExecutingAssembly();
 				ResourceManager resourceManager = null;
 
 				if (tryDiffBaseName)
 				{
 					// Base name "{namespace}.{this assembly's simple name}", looked up in the
 					// given assembly.
-					resourceManager = new ResourceManager(string.Format("{0}.{1}", nameSpace, assemblys.FullName.Split(new char[1] { ',' })[0]), assembly);
+					resourceManager = new ResourceManager(string.Format("{0}.{1}", nameSpace, executingAssembly.FullName.Split(new char[1] { ',' })[0]), assembly);
 				}
 				else
 				{
@@ -130,7 +130,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 					{
 						// Only an exact manifest name such as "Host.Resources.X.resources" counts;
 						// otherwise the component's own assembly is searched.
-						if(item.Equals(string.Format("{0}.Resources.{1}.resources",nameSpace,assemblys.FullName.Split(new char[1] { ',' })[0])))
+						if(item.Equals(string.Format("{0}.Resources.{1}.resources",nameSpace,executingAssembly.FullName.Split(new char[1] { ',' })[0])))
 						{
 							findResource = true;
 							break;
@@ -138,10 +138,10 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 					}
 					if (findResource)
 					{
-						resourceManager = new ResourceManager(string.Format("{0}.Resources.{1}", nameSpace, assemblys.FullName.Split(new char[1] { ',' })[0]), assembly);
+						resourceManager = new ResourceManager(string.Format("{0}.Resources.{1}", nameSpace, executingAssembly.FullName.Split(new char[1] { ',' })[0]), assembly);
 					}
 					else
-						resourceManager = new ResourceManager(string.Format("SELREVEX.Win.Controls.RichTextBoxAdv.Resources.{0}", assemblys.FullName.Split(new char[1] { ',' })[0]), assemblys);
+						resourceManager = new ResourceManager(string.Format("SELREVEX.Win.Controls.RichTextBoxAdv.Resources.{0}", executingAssembly.FullName.Split(new char[1] { ',' })[0]), executingAssembly);
                 }
 			
 
@@ -166,15 +166,15 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 		{
 			SR loader = GetLoader();
 			if (loader == null)
-				return (string)null;
+				return null;
 			try
 			{
-				string Item = loader.resources.GetString(name, culture);
+				string item = loader.resources.GetString(name, culture);
 				// Arguments are applied only when the key exists and some were given; otherwise
 				// the raw text or null comes back.
-				if (Item != null && args != null && args.Length != 0)
-					return string.Format(Item, args);
-				return Item;
+				if (item != null && args != null && args.Length != 0)
+					return string.Format(item, args);
+				return item;
 			}
 			catch
 			{
@@ -201,7 +201,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			SR loader = GetLoader();
 			
 			if (loader == null)
-				return (string)null;
+				return null;
 			
 			string returnString = "";
 			
@@ -240,12 +240,12 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 				
 				// A missing key or a stored value of another type both yield false, the same as a
 				// stored false.
-				if ((Item is bool))
-					returnValue = (bool)Item;
+				if ((item is bool))
+					returnValue = (bool)item;
 			}
 
 			return returnValue;
@@ -263,11 +263,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 				
 				// No conversion is done: an int stored under this key still yields 0.
-				if ((Item is byte))
-					returnValue = (byte)Item;
+				if ((item is byte))
+					returnValue = (byte)item;
 			}
 
 			return returnValue;
@@ -285,11 +285,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 				
 				// A missing or wrongly typed entry yields '\0'.
-				if ((Item is char))
-					returnValue = (char)Item;
+				if ((item is char))
+					returnValue = (char)item;
 			}
 
 			return returnValue;
@@ -307,11 +307,11 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 				
 				// Only a boxed double matches; a stored float or string gives 0.
-				if ((Item is double))
-					returnValue = (double)Item;
+				if ((item is double))
+					returnValue = (double)item;
 			}
 
 			return returnValue;
@@ -329,10 +329,10 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 				
-				if ((Item is float))
-					returnValue = (float)Item;
+				if ((item is float))
+					returnValue = (float)item;
 			}
 
 			return returnValue;
@@ -355,10 +355,10 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 
-				if ((Item is int))
-					returnValue = (int)Item;
+				if ((item is int))
+					returnValue = (int)item;
 			}
 
 			return returnValue;
@@ -376,10 +376,10 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 
-				if ((Item is long))
-					returnValue = (long)Item;
+				if ((item is long))
+					returnValue = (long)item;
 			}
 
 			return returnValue;
@@ -392,10 +392,10 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 
 			if (loader != null)
 			{
-				object Item = loader.resources.GetObject(name, culture);
+				object item = loader.resources.GetObject(name, culture);
 
-				if ((Item is short))
-					returnValue = (short)Item;
+				if ((item is short))
+					returnValue = (short)item;
 			}
 
 			return returnValue;

@@ -631,9 +631,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
                 {
                     if (Bold == format.Bold && Italic == format.Italic && BaselineAlignment == format.BaselineAlignment && Underline == format.Underline)
                     {
-                        Color? fontColor = FontColor;
-                        Color? fontColor2 = format.FontColor;
-                        if (fontColor == fontColor2 && StrikeThrough == format.StrikeThrough && HighlightColor == format.HighlightColor && LidBi == format.LidBi && LocaleIdASCII == format.LocaleIdASCII && LocaleIdFarEast == format.LocaleIdFarEast && Bidi == format.Bidi && BiDirectionalOverride == format.BiDirectionalOverride && BoldBidi == format.BoldBidi && ItalicBidi == format.ItalicBidi && FontSizeBidi == format.FontSizeBidi && ((FontFamilyBidi == null && format.FontFamilyBidi == null) || (FontFamilyBidi != null && format.FontFamilyBidi != null && FontFamilyBidi.Source.ToLower() == format.FontFamilyBidi.Source.ToLower())))
+                        if (FontColor == format.FontColor && StrikeThrough == format.StrikeThrough && HighlightColor == format.HighlightColor && LidBi == format.LidBi && LocaleIdASCII == format.LocaleIdASCII && LocaleIdFarEast == format.LocaleIdFarEast && Bidi == format.Bidi && BiDirectionalOverride == format.BiDirectionalOverride && BoldBidi == format.BoldBidi && ItalicBidi == format.ItalicBidi && FontSizeBidi == format.FontSizeBidi && ((FontFamilyBidi == null && format.FontFamilyBidi == null) || (FontFamilyBidi != null && format.FontFamilyBidi != null && FontFamilyBidi.Source.ToLower() == format.FontFamilyBidi.Source.ToLower())))
                         {
                             return true;
                         }

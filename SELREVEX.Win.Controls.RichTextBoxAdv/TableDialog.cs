@@ -851,17 +851,17 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             // fields keep whatever they last held.
             if (this.RichTextBoxAdv != null && this.RichTextBoxAdv.Selection.EditingContext.Type == EditingContextType.Table)
             {
-                var cell = this.RichTextBoxAdv.Selection.Start;
+                var position = this.RichTextBoxAdv.Selection.Start;
                 // When the selection is not forward, End is used instead of Start.
                 if (!this.RichTextBoxAdv.Selection.IsForward)
-                    cell = this.RichTextBoxAdv.Selection.End;
+                    position = this.RichTextBoxAdv.Selection.End;
                 
-                this.SelectedCell = cell.Paragraph.AssociatedCell;
+                this.SelectedCell = position.Paragraph.AssociatedCell;
                 // The start paragraph may sit in a table nested inside the selected one. Each step
                 // moves from a cell of the inner table to the cell that holds that table.
                 while (this.SelectedCell.OwnerTable != this.RichTextBoxAdv.Selection.TableFormat.Table)
                 {
-                    this.SelectedCell = this.SelectedCell.OwnerTable.AssociatedCell as TableCellAdv;
+                    this.SelectedCell = this.SelectedCell.OwnerTable.AssociatedCell;
                 }
 
                 // Loading runs with skipUpdating set, so the loaded width types are not converted

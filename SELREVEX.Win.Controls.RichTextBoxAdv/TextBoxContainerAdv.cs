@@ -81,15 +81,15 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             Bottom.Visibility = Visibility.Visible;
             Container.ClearValue(UIElement.RenderTransformProperty);
 
-            PageAdv adv = LayoutedWidget.Page;
+            PageAdv page = LayoutedWidget.Page;
             // Grows only a clipped box whose visible part is at least the panel minimum. The new
             // visible height is capped at 300, and the boxes below shift by the growth. For
             // example, Height 450 and visible 60 give 300 and a shift of 240.
-            if (LayoutedWidget.VisibleHeight < LayoutedWidget.Height && LayoutedWidget.VisibleHeight >= adv.ReviewPanelMinimumHeight)
+            if (LayoutedWidget.VisibleHeight < LayoutedWidget.Height && LayoutedWidget.VisibleHeight >= page.ReviewPanelMinimumHeight)
             {
                 var delta = -LayoutedWidget.VisibleHeight;
                 LayoutedWidget.VisibleHeight = LayoutedWidget.Height < 300 ? LayoutedWidget.Height : 300;
-                adv.ShiftCommentWidgets(delta + LayoutedWidget.VisibleHeight, LayoutedWidget);
+                page.ShiftCommentWidgets(delta + LayoutedWidget.VisibleHeight, LayoutedWidget);
             }
             else
                 UpdateVisibleArea();
@@ -104,14 +104,14 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
             Bottom.Visibility = Visibility.Hidden;
             Container.ClearValue(UIElement.RenderTransformProperty);
 
-            PageAdv adv = LayoutedWidget.Page;
+            PageAdv page = LayoutedWidget.Page;
             // Collapses only when the panel's content is taller than the page. A negative delta
             // pulls the boxes below back up. For example, minimum 40 and visible 300 give -260.
-            if (adv.ReviewPanelContentHeight > adv.BoundingRectangle.Height && LayoutedWidget.VisibleHeight > adv.ReviewPanelMinimumHeight)
+            if (page.ReviewPanelContentHeight > page.BoundingRectangle.Height && LayoutedWidget.VisibleHeight > page.ReviewPanelMinimumHeight)
             {
-                var delta = adv.ReviewPanelMinimumHeight - LayoutedWidget.VisibleHeight;
-                LayoutedWidget.VisibleHeight = adv.ReviewPanelMinimumHeight;
-                adv.ShiftCommentWidgets(delta, LayoutedWidget);
+                var delta = page.ReviewPanelMinimumHeight - LayoutedWidget.VisibleHeight;
+                LayoutedWidget.VisibleHeight = page.ReviewPanelMinimumHeight;
+                page.ShiftCommentWidgets(delta, LayoutedWidget);
             }
             else
                 UpdateVisibleArea();

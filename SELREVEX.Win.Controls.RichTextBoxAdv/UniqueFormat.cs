@@ -1,4 +1,3 @@
-using SELREVEX.Win.Controls.RichTextBoxAdv;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -26,7 +26,7 @@ internal abstract class Widget : IWidget
     internal List<IWidget> ChildWidgets = new List<IWidget>();
 
     /// <summary>
-    /// Parent widget refrence.
+    /// Parent widget reference.
     /// </summary>
     internal Widget? ContainerWidget;
 
