@@ -244,7 +244,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 				
 				// A missing key or a stored value of another type both yield false, the same as a
 				// stored false.
-				if ((item is bool))
+				if (item is bool)
 					returnValue = (bool)item;
 			}
 
@@ -266,7 +266,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 				object item = loader.resources.GetObject(name, culture);
 				
 				// No conversion is done: an int stored under this key still yields 0.
-				if ((item is byte))
+				if (item is byte)
 					returnValue = (byte)item;
 			}
 
@@ -288,7 +288,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 				object item = loader.resources.GetObject(name, culture);
 				
 				// A missing or wrongly typed entry yields '\0'.
-				if ((item is char))
+				if (item is char)
 					returnValue = (char)item;
 			}
 
@@ -310,7 +310,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 				object item = loader.resources.GetObject(name, culture);
 				
 				// Only a boxed double matches; a stored float or string gives 0.
-				if ((item is double))
+				if (item is double)
 					returnValue = (double)item;
 			}
 
@@ -331,7 +331,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			{
 				object item = loader.resources.GetObject(name, culture);
 				
-				if ((item is float))
+				if (item is float)
 					returnValue = (float)item;
 			}
 
@@ -357,7 +357,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			{
 				object item = loader.resources.GetObject(name, culture);
 
-				if ((item is int))
+				if (item is int)
 					returnValue = (int)item;
 			}
 
@@ -378,7 +378,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			{
 				object item = loader.resources.GetObject(name, culture);
 
-				if ((item is long))
+				if (item is long)
 					returnValue = (long)item;
 			}
 
@@ -394,7 +394,7 @@ namespace SELREVEX.Win.Controls.RichTextBoxAdv
 			{
 				object item = loader.resources.GetObject(name, culture);
 
-				if ((item is short))
+				if (item is short)
 					returnValue = (short)item;
 			}
 
